@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using H = HexLib.ImageHelper;
-using HD = HexLib.HexDebugging;
 
 namespace HexLib
 {

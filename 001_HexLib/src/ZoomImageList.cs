@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
-using HD = HexLib.HexDebugging;
 
 namespace HexLib
 {

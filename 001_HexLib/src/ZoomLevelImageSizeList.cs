@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using HD = HexLib.HexDebugging;
 
 namespace HexLib
 {

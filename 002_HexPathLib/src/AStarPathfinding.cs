@@ -72,13 +72,13 @@ namespace HexPathLib
         }
 
         //odd or even pointy-side-up offsets
-        static readonly int[] DirsEY = { -1, -1, -1, 0, 1, 0 };
-        static readonly int[] DirsEX = { -1, 0, 1, 1, 0, -1 };
+        internal static readonly int[] DirsEY = { -1, -1, -1, 0, 1, 0 };
+        internal static readonly int[] DirsEX = { -1, 0, 1, 1, 0, -1 };
         /// <summary>
         /// Parity rows are chosen by column (X), the same test as in GetNeighbors.
         /// </summary>
-        static readonly int[] DirsOY = { 0, -1, 0, 1, 1, 1 };
-        static readonly int[] DirsOX = { -1, 0, 1, 1, 0, -1 };
+        internal static readonly int[] DirsOY = { 0, -1, 0, 1, 1, 1 };
+        internal static readonly int[] DirsOX = { -1, 0, 1, 1, 0, -1 };
 
         private void SetRingDist(Node[,] grid, int aRow, int aCol)
         {
