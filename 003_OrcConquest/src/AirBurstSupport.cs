@@ -1,5 +1,4 @@
 using CommonLib;
-using CommonLib.CommonUI;
 using HexLib;
 using NLog;
 using OrcConquestLib;
@@ -20,7 +19,6 @@ using Brushes = System.Drawing.Brushes;
 using WpfGameLib;
 using HexPathLib;
 using HexPathLib.Maze;
-using CommonLib.CommonMaze;
 
 namespace OrcConquest
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using NLog;
-using Utility = CommonLib.Utility;
 
 namespace OrcConquestLib
 {

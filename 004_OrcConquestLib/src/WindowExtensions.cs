@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Interop;
 using NLog;
-using Utility = CommonLib.Utility;
 
 namespace OrcConquestLib
 {
