@@ -1,7 +1,6 @@
 using System;
 
 using WpfGameLib;
-using WpfGameLib.Drawing;
 
 using System.Windows;
 using System.Windows.Media.Imaging;

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using Utility = CommonLib.Utility;
-using WpfGameLib.IdLibrary;
+using static WpfGameLib.IdLibrary;
 using NLog;
 
 namespace OrcConquestLib

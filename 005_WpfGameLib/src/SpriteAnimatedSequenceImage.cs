@@ -319,7 +319,7 @@ namespace WpfGameLib
 
       public void BeginKeyFrameAnimation(RectCanvas aCanvas, string aStartOfName)
       {
-         Image im = aCanvas.FindImage(aStartOfName, true);
+         Image im = aCanvas.FindImage(aStartOfName, false);
          if (im != null)
          {
             this.BeginKeyFrameAnimation(im);

@@ -109,9 +109,8 @@ namespace WpfGameLib
          for (int i = 0; i < this.Items.Count; i++)
          {
             SpriteAnimatedSequenceImage sasi = this.Items[i];
-            // Looks up by Name, not TaggedName, so it only removes images named exactly like the
-            // sprite.
-            Image rr = gc.FindImage(sasi.Name, true);
+            // The placed copy is named TaggedName; Name is the sprite's own, unplaced image.
+            Image rr = gc.FindImage(sasi.TaggedName, true);
             if (rr != null)
             {
                gc.RemoveImage(rr);
