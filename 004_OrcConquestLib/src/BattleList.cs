@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
-using Utility;
+using static OrcConquestLib.Utility;
 using HexLib;
 using WpfGameLib;
 using static WpfGameLib.IdLibrary;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using Utility;
+using static OrcConquestLib.Utility;
 
 namespace OrcConquestLib {
 	public class ScenarioSettings {

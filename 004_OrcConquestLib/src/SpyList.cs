@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml.Serialization;
-using Utility;
-using WpfGameLib.IdLibrary;
-using static Utility.Alliances;
+using static OrcConquestLib.Utility;
+using WpfGameLib;
+using static WpfGameLib.IdLibrary;
 
 namespace OrcConquestLib {
 
@@ -316,7 +316,7 @@ namespace OrcConquestLib {
 		}
 
 		// Move units from spies to this list, which are in attackers and not empty
-		public void TransferFrom(SpyList spies, List<SpyItem> attackers, bool aClearFirst) {
+		public void TransferFrom(SpyList spies, List<SpyItem> attackers, bool aClearFirst = false) {
 			if (aClearFirst) {
 				mTheList.Clear();
 			}
