@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using WpfGameLib;
-using WpfGameLib.Drawing;
 
 using HexLib;
 
 using static OrcConquestLib.Utility;
-using static OrcConquestLib.Squad;
 using HexPathLib;
 using static OrcConquestLib.Terrain;
 

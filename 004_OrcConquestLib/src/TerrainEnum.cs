@@ -1,5 +1,3 @@
-using Utility;
-
 namespace OrcConquestLib {
 	public class TerrainEnum {
 		/// <summary>
