@@ -43,6 +43,11 @@ namespace OrcConquestLib
             FLANKING,                  // two adjacent enemy units
             PREPARED_ATTACK,
             DUGIN,                     // attack from entrenchment
+            ATTACKER,
+            ARMORED,
+            NOT_SOLDIER,
+            MOBILE,
+            ELEMENTS,                  // applies to every unit
             NONE
         };
 
