@@ -66,7 +66,7 @@ namespace HexLib
         /// Copies fill and stroke brushes by reference, so both rectangles share the same brush
         /// objects.
         /// </summary>
-        public static Rectangle CopyResizeRectangle(Rectangle original, int aNewWidth, int aNewHeight, string newName)
+        public static Rectangle CopyResizeRectangle(this Rectangle original, int aNewWidth, int aNewHeight, string newName)
         {
             if (original == null)
             {
@@ -93,7 +93,7 @@ namespace HexLib
 
         }
 
-        public static Rectangle CopyRectangle(Rectangle original, string newName)
+        public static Rectangle CopyRectangle(this Rectangle original, string newName)
         {
             if (original == null)
             {
@@ -234,7 +234,7 @@ namespace HexLib
             return ConvertRectangleToBitmapImage(rectangle, (int)rectangle.Width, (int)rectangle.Height);
         }
 
-        public static BitmapImage ConvertRectangleToBitmapImage(Rectangle rectangle, int width, int height)
+        public static BitmapImage ConvertRectangleToBitmapImage(this Rectangle rectangle, int width, int height)
         {
             DrawingVisual drawingVisual = new DrawingVisual();
             using (DrawingContext drawingContext = drawingVisual.RenderOpen())

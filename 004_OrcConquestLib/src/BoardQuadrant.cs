@@ -92,7 +92,7 @@ namespace OrcConquestLib
         /// Unlike GetAllQuadrantSquares, this skips null squares and can filter out water and the
         /// border ring.
         /// </summary>
-        public List<Square> GetQuadrantSquares(bool aIncludeWater, bool aIncludeEdge)
+        public List<Square> GetQuadrantSquares(bool aIncludeWater = false, bool aIncludeEdge = true)
         {
             List<Square> allSqL = new List<Square>();
 

@@ -1316,8 +1316,8 @@ namespace OrcConquestLib
                         && Utility.Work.mAlliances.IsSameAlliance(aSide, sq.Owner);
                     // Operator precedence matters here: && binds tighter than ||, so this reads as
                     // (a unit is present and the first unit is another side's) or (the square is
-                    // our own dwelling). A friendly dwelling therefore starts out blocked, just
-                    // like an enemy stack, until the ignore rule below clears it.
+                    // an ally's dwelling). An ally's dwelling is blocked like an enemy stack, and
+                    // the ignore rule below never opens it.
                     bool hasEnemyArmy = (sq.Spies.GetCount() > 0
                         && (sq.Spies[0].SideValue != aSide) || hasOurDwelling);
 

@@ -387,7 +387,7 @@ namespace OrcConquestLib
         {
            return Utility.mSubL.Find(x => x.SType == this.SubTypeValue);
         }
-        internal void SetInpOut(Square aInp, Square aOut,bool aClear)
+        internal void SetInpOut(Square aInp, Square aOut,bool aClear = true)
         {
             if (aClear)
             {
@@ -410,9 +410,9 @@ namespace OrcConquestLib
         {
             string idName = this.GetIdentFigure();
             Utility.Side side = this.GetIdentSide();
-            IdentificationLevel experience = this.GetIdentExperience();
+            int experience = this.GetIdentExperience();
 
-            ZoomImageItem img = SpyItem.GetSpyImage(idName, aZoomLevel, side);
+            var img = SpyItem.GetSpyImage(idName, aZoomLevel, side);
 
             Grid gr = OrcanomicUnitItem.CreateOrcaStatGrid(this, aStatContents, aZoomLevel, null);
 
@@ -469,7 +469,7 @@ namespace OrcConquestLib
             }
 
             // see if I'm attacking
-            AttackThisTurnItem ati = Utility.Work.Board.AttacksThisTurnL.GetByUnitId(aOi.IdValue);
+            BattleItem ati = Utility.Work.Board.AttacksThisTurnL.GetByUnitId(aOi.IdValue);
             if (ati != null)
             {
                 // This places the icon five columns before the image's last column. For a 9-column

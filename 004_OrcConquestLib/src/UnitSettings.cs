@@ -65,7 +65,8 @@ namespace OrcConquestLib
             INFANTRY,
             CAVALRY,
             ARCHER,
-            OTHER
+            OTHER,
+            ARMORED
         };
         public UnitSettings()
         {

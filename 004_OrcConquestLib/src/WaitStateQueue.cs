@@ -80,6 +80,7 @@ namespace OrcConquestLib
 
         /// <summary>
         /// Peeks at the front item of the highest-numbered non-empty level without removing it.
+        /// When all levels are empty it returns OrdFin, which ends the chain.
         /// </summary>
         public WaitStateWithArg GetNextWsa()
         {
@@ -93,8 +94,8 @@ namespace OrcConquestLib
                 }
             }
 
-            // Default in case our somehow all lists are empty
-            return new WaitStateWithArg(Utility.WaitState.END_CHECKS);
+            // All lists are empty: the chain ends here
+            return new WaitStateWithArg(Utility.WaitState.OrdFin);
         }
 
         /// <summary>
