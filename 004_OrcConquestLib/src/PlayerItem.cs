@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml.Serialization;
 using System.Text;
 using CommonLib;
@@ -239,13 +238,6 @@ namespace OrcConquestLib
              ", mCurrentResearch=" + (mCurrentResearch == null ? "null" : mCurrentResearch.TechTypeValue.ToString());
     }
 
-    public void Logit(NLog.LogLevel aLevel, string aIndent, string aHeader, WpfGameLib.IdLibrary.LogDocDepth aDepth)
-    {
-      string playbackStr;
-      playbackStr = LogitDetailToString(aLevel, aIndent, aHeader, aDepth);
-      logger.Log(aLevel, playbackStr);
-    }
-
     public string LogitDetailToString(NLog.LogLevel aLevel, string aIndent, string aHeader, WpfGameLib.IdLibrary.LogDocDepth aDepth)
     {
       StringBuilder aBuff;
@@ -289,87 +281,6 @@ namespace OrcConquestLib
       return aBuff.ToString();
     } // LogitDetailToString
 
-    public string ToXML()
-    {
-      try
-      {
-        XmlSerializer tSerializer = new XmlSerializer(typeof(PlayerItem));
-        using (var stringWriter = new WpfGameLib.IdLibrary.Utf8StringWriter())
-        {
-          tSerializer.Serialize(stringWriter, this);
-          return stringWriter.ToString();
-        }
-      }
-      catch (Exception ex)
-      {
-        logger.Error("ToXML: Exception '" + ex + "'");
-        throw new Exception("ToXML", ex);
-      }
-    } // ToXML
-
-    /// <summary>
-    /// Returns a new item and leaves this one untouched. Null or empty text returns null, and
-    /// malformed XML is logged and rethrown wrapped.
-    /// </summary>
-    public PlayerItem FromXML(string xml)
-    {
-      PlayerItem retItem = null;
-
-      // If passed a null input, just return null
-      if (xml == null || xml.Length <= 0)
-      {
-        return retItem;
-      }
-      try
-      {
-        XmlSerializer tSerializer = new XmlSerializer(typeof(PlayerItem));
-        retItem = (PlayerItem)tSerializer.Deserialize(new StringReader(xml));
-      }
-      catch (Exception ex)
-      {
-        logger.Error("FromXML: Got exception '" + ex + "'");
-        throw new Exception("FromXML", ex);
-      }
-      return retItem;
-    } // FromXML
-
-    public bool WriteFile(string fileName)
-    {
-      try
-      {
-        var tWriter = new StreamWriter(fileName);
-        tWriter.Write(ToXML());
-        tWriter.Close();
-      }
-      catch (Exception ex)
-      {
-        logger.Info("WriteFile: Got exception '" + ex + "'");
-        return false;
-      }
-      return true;
-    } // WriteFile
-
-    public bool ReadFile(string fileName)
-    {
-      try
-      {
-        var tReader = new StreamReader(fileName);
-        var fileXML = tReader.ReadToEnd();
-        tReader.Close();
-
-        // An empty file makes FromXML return null, so Set throws before changing anything.
-        PlayerItem itemFromXML = FromXML(fileXML);
-        Set(itemFromXML);
-      }
-      catch (Exception ex)
-      {
-        logger.Info("ReadFile: Got exception '" + ex + "'");
-        return false;
-      }
-      return true;
-    } // ReadFile
-
-    public static string CLASS_NAME = typeof(PlayerItem).ToString();
     private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
   } // class PlayerItem
 

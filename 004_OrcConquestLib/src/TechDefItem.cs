@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml.Serialization;
-using System.Text;
 
 namespace OrcConquestLib
 {
@@ -166,120 +164,6 @@ namespace OrcConquestLib
       return retList;
     }
 
-    public void Logit(NLog.LogLevel aLevel, string aIndent, string aHeader, WpfGameLib.IdLibrary.LogDocDepth aDepth)
-    {
-      string playbackStr;
-      playbackStr = LogitDetailToString(aLevel, aIndent, aHeader, aDepth);
-      logger.Log(aLevel, playbackStr);
-    }
-
-    public string LogitDetailToString(NLog.LogLevel aLevel, string aIndent, string aHeader, WpfGameLib.IdLibrary.LogDocDepth aDepth)
-    {
-      StringBuilder aBuff;
-
-      if (!WpfGameLib.IdLibrary.WithinLoggerLevel(logger, aLevel))
-      {
-        return "";
-      }
-      aBuff = new StringBuilder();
-      // SCALAR gives one line with no trailing newline. Every other depth gives the full block,
-      // ending in a newline.
-      if (aDepth == WpfGameLib.IdLibrary.LogDocDepth.SCALAR)
-      {
-        aBuff.Append(aIndent + aHeader + " " + ToString());
-        return aBuff.ToString();
-      }
-      aBuff.AppendLine(aIndent + aHeader + " TechDefItem (" + aDepth.ToString() + "):");
-      aBuff.AppendLine(aIndent + "    mTechType=" + mTechType.ToString() +
-                                 ", mLevel=" + mLevel.ToString() +
-                                 ", mCost=" + mCost.ToString());
-      aBuff.AppendLine(aIndent + "    mDesc='" + mDesc + "'");
-      aBuff.AppendLine(aIndent + "    mPrereqs=" + (mPrereqs == null ? "null" : "(" + string.Join(",", mPrereqs) + ")"));
-      aBuff.AppendLine(aIndent + "    End of TechDefItem");
-      return aBuff.ToString();
-    } // LogitDetailToString
-
-    public string ToXML()
-    {
-      try
-      {
-        XmlSerializer tSerializer = new XmlSerializer(typeof(TechDefItem));
-        using (var stringWriter = new WpfGameLib.IdLibrary.Utf8StringWriter())
-        {
-          tSerializer.Serialize(stringWriter, this);
-          return stringWriter.ToString();
-        }
-      }
-      catch (Exception ex)
-      {
-        logger.Error("ToXML: Exception '" + ex + "'");
-        throw new Exception("ToXML", ex);
-      }
-    } // ToXML
-
-    /// <summary>
-    /// Returns a new item and leaves this one untouched. Null or empty text returns null, and
-    /// malformed XML is logged and rethrown wrapped.
-    /// </summary>
-    public TechDefItem FromXML(string xml)
-    {
-      TechDefItem retItem = null;
-
-      // If passed a null input, just return null
-      if (xml == null || xml.Length <= 0)
-      {
-        return retItem;
-      }
-      try
-      {
-        XmlSerializer tSerializer = new XmlSerializer(typeof(TechDefItem));
-        retItem = (TechDefItem)tSerializer.Deserialize(new StringReader(xml));
-      }
-      catch (Exception ex)
-      {
-        logger.Error("FromXML: Got exception '" + ex + "'");
-        throw new Exception("FromXML", ex);
-      }
-      return retItem;
-    } // FromXML
-
-    public bool WriteFile(string fileName)
-    {
-      try
-      {
-        var tWriter = new StreamWriter(fileName);
-        tWriter.Write(ToXML());
-        tWriter.Close();
-      }
-      catch (Exception ex)
-      {
-        logger.Info("WriteFile: Got exception '" + ex + "'");
-        return false;
-      }
-      return true;
-    } // WriteFile
-
-    public bool ReadFile(string fileName)
-    {
-      try
-      {
-        var tReader = new StreamReader(fileName);
-        var fileXML = tReader.ReadToEnd();
-        tReader.Close();
-
-        // An empty file makes FromXML return null, so Set throws before changing anything.
-        TechDefItem itemFromXML = FromXML(fileXML);
-        Set(itemFromXML);
-      }
-      catch (Exception ex)
-      {
-        logger.Info("ReadFile: Got exception '" + ex + "'");
-        return false;
-      }
-      return true;
-    } // ReadFile
-
-    public static string CLASS_NAME = typeof(TechDefItem).ToString();
     private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
   } // class TechDefItem
 

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Xml.Serialization;
-using System.Text;
 using System.Windows.Media;
-using NLog;
 
 namespace OrcConquestLib
 {
@@ -117,128 +114,6 @@ namespace OrcConquestLib
              ", mCurIdx=" + mCurIdx.ToString();
     }
 
-    public void Logit(NLog.LogLevel aLevel, string aIndent, string aHeader, WpfGameLib.IdLibrary.LogDocDepth aDepth)
-    {
-      string playbackStr;
-      playbackStr = LogitDetailToString(aLevel, aIndent, aHeader, aDepth);
-      logger.Log(aLevel, playbackStr);
-    }
-
-    public string LogitDetailToString(NLog.LogLevel aLevel, string aIndent, string aHeader, WpfGameLib.IdLibrary.LogDocDepth aDepth)
-    {
-      StringBuilder aBuff;
-
-      if (!WpfGameLib.IdLibrary.WithinLoggerLevel(logger, aLevel))
-      {
-        return "";
-      }
-      aBuff = new StringBuilder();
-      if (aDepth == WpfGameLib.IdLibrary.LogDocDepth.SCALAR)
-      {
-        aBuff.Append(aIndent + aHeader + " UnitModifierList. CurIdx=" + mCurIdx.ToString() +
-                    ", item count=" + mTheList.Count.ToString());
-        return aBuff.ToString();
-      }
-      aBuff.AppendLine();
-      aBuff.AppendLine(aIndent + aHeader + " UnitModifierList. CurIdx=" + mCurIdx.ToString() +
-                       ", item count=" + mTheList.Count.ToString() +
-                       " (" + aDepth.ToString() + "):");
-      for (var ii = 0; ii < mTheList.Count; ii++)
-      {
-        string tStr;
-
-        // LIST_ONLY gives one line per item; the deeper depths give each item's block.
-        switch (aDepth)
-        {
-          case WpfGameLib.IdLibrary.LogDocDepth.LIST_AND_ALL_DETAILS:
-          case WpfGameLib.IdLibrary.LogDocDepth.LIST_AND_ALL_ITEMS: tStr = mTheList[ii].LogitToString(aLevel, aIndent + "    ", "[" + ii + "]:"); break;
-          case WpfGameLib.IdLibrary.LogDocDepth.LIST_ONLY: tStr = aIndent + "    [" + ii + "]: " + mTheList[ii].ToString(); break;
-          default: tStr = "unknown"; break;
-        }
-        aBuff.AppendLine(tStr);
-      }
-      aBuff.Append(aIndent + "    End of UnitModifierList");
-      return aBuff.ToString();
-    } // LogitDetailToString
-
-    public string ToXML()
-    {
-      try
-      {
-        XmlSerializer tSerializer = new XmlSerializer(typeof(UnitModifierList));
-        using (var stringWriter = new WpfGameLib.IdLibrary.Utf8StringWriter())
-        {
-          tSerializer.Serialize(stringWriter, this);
-          return stringWriter.ToString();
-        }
-      }
-      catch (Exception ex)
-      {
-        logger.Error("ToXML: Exception '" + ex + "'");
-        throw new Exception("ToXML", ex);
-      }
-    }     // ToXML
-
-    public UnitModifierList FromXML(string xml)
-    {
-      UnitModifierList retItem = null;
-
-      // If passed a null input, just return null
-      if (xml == null || xml.Length <= 0)
-      {
-        return retItem;
-      }
-      try
-      {
-        XmlSerializer tSerializer = new XmlSerializer(typeof(UnitModifierList));
-        retItem = (UnitModifierList)tSerializer.Deserialize(new StringReader(xml));
-      }
-      catch (Exception ex)
-      {
-        logger.Error("FromXML: Got exception '" + ex + "'");
-        throw new Exception("FromXML", ex);
-      }
-      return retItem;
-    } // FromXML
-
-    public bool WriteFile(string fileName)
-    {
-      try
-      {
-        var tWriter = new StreamWriter(fileName);
-        tWriter.Write(ToXML());
-        tWriter.Close();
-      }
-      catch (Exception ex)
-      {
-        logger.Info("WriteFile: Got exception '" + ex + "'");
-        return false;
-      }
-      return true;
-    } // WriteFile
-
-    public bool ReadFile(string fileName)
-    {
-      try
-      {
-        var tReader = new StreamReader(fileName);
-        var fileXML = tReader.ReadToEnd();
-        tReader.Close();
-
-        // An empty file makes FromXML return null, so Set throws and false is returned.
-        UnitModifierList listFromXML = FromXML(fileXML);
-        Set(listFromXML);
-      }
-      catch (Exception ex)
-      {
-        logger.Info("ReadFile: Got exception '" + ex + "'");
-        return false;
-      }
-      return true;
-    } // ReadFile
-
-    public static string CLASS_NAME = typeof(UnitModifierList).ToString();
-    private static Logger logger = LogManager.GetCurrentClassLogger();
   }
 
 } // namespace OrcConquestLib

@@ -102,11 +102,15 @@ namespace OrcConquest.Tests
             string file = Path.GetTempFileName();
             try
             {
-                Assert.True(saved.WriteFile(file));
+                // A game saves its players through their list.
+                var list = new PlayerList();
+                list.AddItem(saved);
+                Assert.True(list.WriteFile(file));
                 // Saves hold the enum names.
                 Assert.Contains("<Ai>NORMAL</Ai>", File.ReadAllText(file));
-                var read = new PlayerItem();
-                Assert.True(read.ReadFile(file));
+                var readList = new PlayerList();
+                Assert.True(readList.ReadFile(file));
+                PlayerItem read = readList.TheListValue[0];
 
                 Assert.Equal((Utility.Side.BLACK, PlayerItem.AiType.NORMAL, 3, 4, 7, "grim", 2),
                     (read.SideValue, read.Ai, read.CapitalRow, read.CapitalCol, read.ScienceAmt, read.MoraleKey, read.StartingExpLevel));
