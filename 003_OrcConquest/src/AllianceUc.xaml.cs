@@ -80,8 +80,8 @@ namespace OrcConquest
         {
             string txt = count.ToString() + " " + (count != 1 ? "dwellings" : "dwelling");
             string str = pl.NameValue + " (" + pl.SideValue.ToString() + ") - " + txt;
-            // Only members with no AI type are marked human.
-            if (pl.Ai == PlayerItem.AiType.AtNone)
+            // Only the human member is marked.
+            if (pl.Ai == PlayerItem.AiType.HUMAN)
             {
                 str += " (Human)";
             }

@@ -68,7 +68,7 @@ namespace OrcConquest
         {
             // Runs before any use of mSquare.Town. For a non-town square the dialog closes with
             // false and nothing else loads.
-            if (mSquare.GetTownType() == TownItem.TownType.NOTOWN)
+            if (mSquare.GetTownType() == TownItem.TownType.NONE)
             {
                 ResultBox.ShowError("This isn't a town", null);
                 this.DialogResult = false;
@@ -111,7 +111,7 @@ namespace OrcConquest
                 town.GetTownBuildingImage(TownBuildingItem.BuildingType.GOVERNMENT, 100), governmentBtn_Handler,
                 town.CanBuildGovernment() ? town.GovernmentBuilding.GetUpgradeCost() : -1 );
 
-            HexLib.ImageLoc ti = town.GetTownImage(5);
+            System.Windows.Media.Imaging.BitmapImage ti = town.GetTownImage(5);
             System.Windows.Shapes.Rectangle cr = town.GetTownBuildingsRect(3);
             cr.Width = 200;
             cr.Height = 200;
@@ -407,9 +407,9 @@ namespace OrcConquest
             SelectUnitWindow suw = new SelectUnitWindow(mSquare, SelectUnitWindow.UseType.UNITS);
             bool? result = suw.ShowDialog();
 
-            // Proceeds only when the dialog returned true and the user picked UNITS. A null or
-            // false result counts as CANCEL.
-            if ((result.GetValueOrDefault() ? suw.SelType : SelectUnitWindow.SelectionType.CANCEL) != SelectUnitWindow.SelectionType.UNITS)
+            // Proceeds only when the dialog returned true and the user picked a unit. A null or
+            // false result counts as no selection.
+            if ((result.GetValueOrDefault() ? suw.SelType : Utility.SelectionType.None) != Utility.SelectionType.Spy)
             {
                 return;
             }

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using WpfGameLib;
 using MyTupleIntInt = OrcConquestLib.MyTupleIntInt;
+using Utility = OrcConquestLib.Utility;
 
 namespace OrcConquest
 {
@@ -100,7 +101,7 @@ namespace OrcConquest
             ResearchWindow win = new ResearchWindow(
                 Utility.Work.TechDefs,
                 pl.TechList,
-                pl.CurrentResearch?.TechTypeValue ?? TechDefItem.TechType.Commercial);
+                pl.CurrentResearch?.TechTypeValue ?? TechDefItem.TechType.COMMERCIAL);
             if (win.ShowDialog() == true)
             {
                 TechDefItem.TechType aResearch = win.CurrentTechType;
@@ -138,7 +139,7 @@ namespace OrcConquest
 
             // With no research selected, the label falls back to the Commercial definition.
             TechDefItem def = aCurrentResearch 
-                ?? Utility.Work.TechDefs.GetTechType(TechDefItem.TechType.Commercial);
+                ?? Utility.Work.TechDefs.GetTechType(TechDefItem.TechType.COMMERCIAL);
             if (def == null)
             {
                 ResultBox.ShowError("Can't find COMMERCIAL tech def!", null);
@@ -232,7 +233,7 @@ namespace OrcConquest
 
         private void InstructionsAction()
         {
-            System.Diagnostics.Process.Start(@"Web\instructions.htm");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(@"Web\instructions.htm") { UseShellExecute = true });
         }
 
         private void mnuOrcaInstructions_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -242,7 +243,7 @@ namespace OrcConquest
 
         private void OrcaInstructionsAction()
         {
-            System.Diagnostics.Process.Start(@"Web\orcanomics.htm");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(@"Web\orcanomics.htm") { UseShellExecute = true });
         }
 
         private void about_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -292,26 +293,26 @@ namespace OrcConquest
                 Utility.Work.mAlliances.GetHumanSide().GetValueOrDefault(),
                 Utility.Work.mVictoryConditions, out output);
 
-            if (aprog == VictoryCondition.GameEndType.Player)
+            if (aprog == VictoryCondition.GameEndType.VICTORY)
             {
-                output.Add(new ResultLine("", ResultBox.CenterState.None));
+                output.Add(new ResultLine("", ResultBox.CenterState.NONE));
                 output.Add(new ResultLine("Victory is Imminent",
                    System.Drawing.Brushes.Green,
-                   ResultBox.CenterState.None));
+                   ResultBox.CenterState.NONE));
             }
-            else if (aprog == VictoryCondition.GameEndType.PlayerAlly)
+            else if (aprog == VictoryCondition.GameEndType.VICTORY_OPTIONAL)
             {
-                output.Add(new ResultLine("", ResultBox.CenterState.None));
+                output.Add(new ResultLine("", ResultBox.CenterState.NONE));
                 output.Add(new ResultLine("Moderate Victory is Imminent",
                    System.Drawing.Brushes.Green,
-                   ResultBox.CenterState.None));
+                   ResultBox.CenterState.NONE));
             }
-            else if (aprog == VictoryCondition.GameEndType.Defeat)
+            else if (aprog == VictoryCondition.GameEndType.LOSS)
             {
-                output.Add(new ResultLine("", ResultBox.CenterState.None));
+                output.Add(new ResultLine("", ResultBox.CenterState.NONE));
                 output.Add(new ResultLine("Defeat is Imminent",
                    System.Drawing.Brushes.Red,
-                   ResultBox.CenterState.None));
+                   ResultBox.CenterState.NONE));
             }
 
             ResultBox.Show("Victory Status", output, null, false,
@@ -421,7 +422,7 @@ namespace OrcConquest
 
         private void OnScrollButtonAction(object arg1)
         {
-            ScrollUc.ScrollType? stype = arg1 as ScrollUc.ScrollType?;
+            SquareDisplayBoardUc.ScrollType? stype = arg1 as SquareDisplayBoardUc.ScrollType?;
             if (stype == null)
             {
                 return;
@@ -445,7 +446,7 @@ namespace OrcConquest
             mIgnoreEvents = false;
         }
         
-        private bool OutofBoundsCheckHandler(ScrollUc.ScrollType aStype)
+        private bool OutofBoundsCheckHandler(SquareDisplayBoardUc.ScrollType aStype)
         {
             int xdir, ydir;
             return OutofBoundsCheckHandler(aStype, out xdir, out ydir);
@@ -458,7 +459,7 @@ namespace OrcConquest
         /// top-left by 40% of the visible rows or of the total columns. It returns false when
         /// clamping leaves no movement.
         /// </summary>
-        private bool OutofBoundsCheckHandler(ScrollUc.ScrollType aStype, out int xdir, out int ydir)
+        private bool OutofBoundsCheckHandler(SquareDisplayBoardUc.ScrollType aStype, out int xdir, out int ydir)
         {
             xdir = 0;
             ydir = 0;
@@ -472,56 +473,56 @@ namespace OrcConquest
             int diagScrollY = (int)(numVisbleRows / 5.0 + 1.0);
             int diagScrollY2 = (int)(numVisbleRows / 2.0 + 1.0);
 
-            if (aStype == ScrollUc.ScrollType.UP_RIGHT_DOUBLE ||
-                aStype == ScrollUc.ScrollType.DOWN_RIGHT_DOUBLE)
+            if (aStype == SquareDisplayBoardUc.ScrollType.UP_RIGHT_DOUBLE ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_RIGHT_DOUBLE)
             {
                 xdir = diagScrollX2;
             }
-            else if (aStype == ScrollUc.ScrollType.UP_LEFT_DOUBLE ||
-                aStype == ScrollUc.ScrollType.DOWN_LEFT_DOUBLE)
+            else if (aStype == SquareDisplayBoardUc.ScrollType.UP_LEFT_DOUBLE ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_LEFT_DOUBLE)
             {
                 xdir = - diagScrollX2;
             }
-            else if (aStype == ScrollUc.ScrollType.RIGHT ||
-                aStype == ScrollUc.ScrollType.UP_RIGHT1 ||
-                aStype == ScrollUc.ScrollType.UP_RIGHT2 ||
-                aStype == ScrollUc.ScrollType.DOWN_RIGHT1 ||
-                aStype == ScrollUc.ScrollType.DOWN_RIGHT2)
+            else if (aStype == SquareDisplayBoardUc.ScrollType.RIGHT ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_RIGHT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_RIGHT2 ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_RIGHT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_RIGHT2)
             {
                 xdir = diagScrollX;
             }
-            else if (aStype == ScrollUc.ScrollType.LEFT ||
-                aStype == ScrollUc.ScrollType.UP_LEFT1 ||
-                aStype == ScrollUc.ScrollType.UP_LEFT2 ||
-                aStype == ScrollUc.ScrollType.DOWN_LEFT1 ||
-                aStype == ScrollUc.ScrollType.DOWN_LEFT2)
+            else if (aStype == SquareDisplayBoardUc.ScrollType.LEFT ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_LEFT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_LEFT2 ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_LEFT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_LEFT2)
             {
                 xdir = - diagScrollX;
             }
 
-            if (aStype == ScrollUc.ScrollType.UP_RIGHT_DOUBLE ||
-                aStype == ScrollUc.ScrollType.UP_LEFT_DOUBLE)
+            if (aStype == SquareDisplayBoardUc.ScrollType.UP_RIGHT_DOUBLE ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_LEFT_DOUBLE)
             {
                 ydir = - diagScrollY2;
             }
-            else if (aStype == ScrollUc.ScrollType.DOWN_LEFT_DOUBLE ||
-                aStype == ScrollUc.ScrollType.DOWN_RIGHT_DOUBLE)
+            else if (aStype == SquareDisplayBoardUc.ScrollType.DOWN_LEFT_DOUBLE ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_RIGHT_DOUBLE)
             {
                 ydir = diagScrollY2;
             }
-            else if (aStype == ScrollUc.ScrollType.DOWN ||
-                aStype == ScrollUc.ScrollType.DOWN_LEFT1 ||
-                aStype == ScrollUc.ScrollType.DOWN_LEFT2 ||
-                aStype == ScrollUc.ScrollType.DOWN_RIGHT1 ||
-                aStype == ScrollUc.ScrollType.DOWN_RIGHT2)
+            else if (aStype == SquareDisplayBoardUc.ScrollType.DOWN ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_LEFT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_LEFT2 ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_RIGHT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.DOWN_RIGHT2)
             {
                 ydir = diagScrollY;
             }
-            else if (aStype == ScrollUc.ScrollType.UP ||
-                aStype == ScrollUc.ScrollType.UP_LEFT1 ||
-                aStype == ScrollUc.ScrollType.UP_LEFT2 ||
-                aStype == ScrollUc.ScrollType.UP_RIGHT1 ||
-                aStype == ScrollUc.ScrollType.UP_RIGHT2)
+            else if (aStype == SquareDisplayBoardUc.ScrollType.UP ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_LEFT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_LEFT2 ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_RIGHT1 ||
+                aStype == SquareDisplayBoardUc.ScrollType.UP_RIGHT2)
             {
                 ydir = - diagScrollY;
             }

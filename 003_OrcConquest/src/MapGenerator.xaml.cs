@@ -53,13 +53,13 @@ namespace OrcConquest
 
             // Each side key must match the key its scroll and combo handlers pass later, or their
             // changes find no position and are dropped.
-            AddPlayerPosition("green", grndwScroll, grndwAmtLbl, grnAiCb, PlayerItem.AiType.AiAdaptive);
-            AddPlayerPosition("black", blkdwScroll, blkdwAmtLbl, blkAiCb, PlayerItem.AiType.AiNormal);
-            AddPlayerPosition("white", whtdwScroll, whtdwAmtLbl, whtAiCb, PlayerItem.AiType.AiNormal);
-            AddPlayerPosition("purple", purdwScroll, purdwAmtLbl, purAiCb, PlayerItem.AiType.AiNormal);
+            AddPlayerPosition("green", grndwScroll, grndwAmtLbl, grnAiCb, PlayerItem.AiType.ADAPTIVE);
+            AddPlayerPosition("black", blkdwScroll, blkdwAmtLbl, blkAiCb, PlayerItem.AiType.NORMAL);
+            AddPlayerPosition("white", whtdwScroll, whtdwAmtLbl, whtAiCb, PlayerItem.AiType.NORMAL);
+            AddPlayerPosition("purple", purdwScroll, purdwAmtLbl, purAiCb, PlayerItem.AiType.NORMAL);
 
             //Neutral Difficulty
-            Data.NeuDiff = LoadNeuDiffCb(neuDiffCb, Utility.NeutralDifficulty.Easy);
+            Data.NeuDiff = LoadNeuDiffCb(neuDiffCb, Utility.NeutralDifficulty.EASY);
 
             //Flags
             Data.Flags = new List<ScenarioFlag>();
@@ -77,7 +77,7 @@ namespace OrcConquest
             LoadAiCb(aCb, aAiType);
 
             PlayerPosition posItem = new PlayerPosition(aSideKey, aAiType, dwAmt, 
-                Utility.CornerType.Undetermined, PlayerPosition.StartType.Fixed);
+                Utility.CornerType.CORNER, 1);
 
             Data.PlayerPosL.Add(posItem);
         }
@@ -89,28 +89,28 @@ namespace OrcConquest
             int selIndex = -1;
             List<Utility.NeutralDifficulty> diffs = new List<Utility.NeutralDifficulty>();
 
-            aDiffCb.Items.Add(Utility.NeutralDifficulty.None.ToString());
-            diffs.Add(Utility.NeutralDifficulty.None);
+            aDiffCb.Items.Add(Utility.NeutralDifficulty.NONE.ToString());
+            diffs.Add(Utility.NeutralDifficulty.NONE);
 
-            if (aDiff == Utility.NeutralDifficulty.None)
+            if (aDiff == Utility.NeutralDifficulty.NONE)
                 selIndex = aDiffCb.Items.Count - 1;
 
-            aDiffCb.Items.Add(Utility.NeutralDifficulty.Easy.ToString());
-            diffs.Add(Utility.NeutralDifficulty.Easy);
+            aDiffCb.Items.Add(Utility.NeutralDifficulty.EASY.ToString());
+            diffs.Add(Utility.NeutralDifficulty.EASY);
 
-            if (aDiff == Utility.NeutralDifficulty.Easy)
+            if (aDiff == Utility.NeutralDifficulty.EASY)
                 selIndex = aDiffCb.Items.Count - 1;
 
-            aDiffCb.Items.Add(Utility.NeutralDifficulty.Normal.ToString());
-            diffs.Add(Utility.NeutralDifficulty.Normal);
+            aDiffCb.Items.Add(Utility.NeutralDifficulty.MEDIUM.ToString());
+            diffs.Add(Utility.NeutralDifficulty.MEDIUM);
 
-            if (aDiff == Utility.NeutralDifficulty.Normal)
+            if (aDiff == Utility.NeutralDifficulty.MEDIUM)
                 selIndex = aDiffCb.Items.Count - 1;
 
-            aDiffCb.Items.Add(Utility.NeutralDifficulty.Difficult.ToString());
-            diffs.Add(Utility.NeutralDifficulty.Difficult);
+            aDiffCb.Items.Add(Utility.NeutralDifficulty.HARD.ToString());
+            diffs.Add(Utility.NeutralDifficulty.HARD);
 
-            if (aDiff == Utility.NeutralDifficulty.Difficult)
+            if (aDiff == Utility.NeutralDifficulty.HARD)
                 selIndex = aDiffCb.Items.Count - 1;
 
             // Tag is set before SelectedIndex because setting the index raises SelectionChanged,
@@ -133,34 +133,34 @@ namespace OrcConquest
             int selIndex = -1;
             List<PlayerItem.AiType> ais = new List<PlayerItem.AiType>();
 
-            aAiCb.Items.Add(PlayerItem.AiType.AiAdaptive.ToString());
-            ais.Add(PlayerItem.AiType.AiAdaptive);
+            aAiCb.Items.Add(PlayerItem.AiType.ADAPTIVE.ToString());
+            ais.Add(PlayerItem.AiType.ADAPTIVE);
 
-            if (aAiType == PlayerItem.AiType.AiAdaptive)
+            if (aAiType == PlayerItem.AiType.ADAPTIVE)
                 selIndex = aAiCb.Items.Count - 1;
 
-            aAiCb.Items.Add(PlayerItem.AiType.AiNormal.ToString());
-            ais.Add(PlayerItem.AiType.AiNormal);
+            aAiCb.Items.Add(PlayerItem.AiType.NORMAL.ToString());
+            ais.Add(PlayerItem.AiType.NORMAL);
 
-            if (aAiType == PlayerItem.AiType.AiNormal)
+            if (aAiType == PlayerItem.AiType.NORMAL)
                 selIndex = aAiCb.Items.Count - 1;
 
-            aAiCb.Items.Add(PlayerItem.AiType.Human.ToString());
-            ais.Add(PlayerItem.AiType.Human);
+            aAiCb.Items.Add(PlayerItem.AiType.HUMAN.ToString());
+            ais.Add(PlayerItem.AiType.HUMAN);
 
-            if (aAiType == PlayerItem.AiType.Human)
+            if (aAiType == PlayerItem.AiType.HUMAN)
                 selIndex = aAiCb.Items.Count - 1;
 
-            aAiCb.Items.Add(PlayerItem.AiType.AiOld.ToString());
-            ais.Add(PlayerItem.AiType.AiOld);
+            aAiCb.Items.Add(PlayerItem.AiType.OLD.ToString());
+            ais.Add(PlayerItem.AiType.OLD);
 
-            if (aAiType == PlayerItem.AiType.AiOld)
+            if (aAiType == PlayerItem.AiType.OLD)
                 selIndex = aAiCb.Items.Count - 1;
 
-            aAiCb.Items.Add(PlayerItem.AiType.None.ToString());
-            ais.Add(PlayerItem.AiType.None);
+            aAiCb.Items.Add(PlayerItem.AiType.NONE.ToString());
+            ais.Add(PlayerItem.AiType.NONE);
 
-            if (aAiType == PlayerItem.AiType.None)
+            if (aAiType == PlayerItem.AiType.NONE)
                 selIndex = aAiCb.Items.Count - 1;
 
             // Set before SelectedIndex for the same reason as in LoadNeuDiffCb.
@@ -266,9 +266,9 @@ namespace OrcConquest
                 return;
             }
 
-            // With no selection the side is stored as None.
+            // With no selection the side is stored as NONE.
             PlayerItem.AiType aiType = aCb.SelectedIndex < 0
-                ? PlayerItem.AiType.None
+                ? PlayerItem.AiType.NONE
                 : tag[aCb.SelectedIndex];
 
             PlayerPosition pp = Data.PlayerPosL.FirstOrDefault(x => x.Key == aSideKey);
@@ -278,22 +278,22 @@ namespace OrcConquest
         }
 
         /// <summary>
-        /// Expects at most four positions still Undetermined; each one takes a different corner
+        /// Expects at most four positions still at CORNER; each one takes a different corner
         /// from the pool.
         /// </summary>
         internal void AssignCorners()
         {
             List<Utility.CornerType> corners = new List<Utility.CornerType>
             {
-                Utility.CornerType.TopLeft,
-                Utility.CornerType.TopRight,
-                Utility.CornerType.BottomLeft,
-                Utility.CornerType.BottomRight
+                Utility.CornerType.NW,
+                Utility.CornerType.NE,
+                Utility.CornerType.SW,
+                Utility.CornerType.SE
             };
 
             foreach (PlayerPosition pp in Data.PlayerPosL)
             {
-                if (pp.Corner == Utility.CornerType.Undetermined)
+                if (pp.Corner == Utility.CornerType.CORNER)
                 {
                     // Next(n) gives 0 to n-1, so with 3 corners left the index is 0, 1 or 2.
                     int random = Utility.rnd.Next(corners.Count);

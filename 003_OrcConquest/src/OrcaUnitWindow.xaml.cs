@@ -326,7 +326,7 @@ namespace OrcConquest
       // Get surrounding squares
 
       List<Square> surround = Utility.Work.Board.GetAllValidSquaresWithinDistance(mSq.Row,
-          mSq.Col, 1, false, preventEntryBlocked: true);
+          mSq.Col, 1, false, aIncludeFull: true);
 
       OrcanomicUnitItem.UnitSubType outType = SubTypeDetails.GetOutputType( mSq.GetFirstOrcaUnit().SubTypeValue );
 
@@ -339,7 +339,7 @@ namespace OrcConquest
           continue;
 
         // Only Storage neighbours are offered as inputs, whatever this unit's output type.
-        if (oui.UnitItem.SubTypeValue == OrcanomicUnitItem.UnitSubType.Storage)
+        if (oui.UnitItem.SubTypeValue == OrcanomicUnitItem.UnitSubType.STOR_ALL)
         {
           retVal.Add( oui );
         }
@@ -358,7 +358,7 @@ namespace OrcConquest
       // Get surrounding squares
 
       List<Square> surround = Utility.Work.Board.GetAllValidSquaresWithinDistance(mSq.Row,
-          mSq.Col, 1, false, preventEntryBlocked: true);
+          mSq.Col, 1, false, aIncludeFull: true);
 
       OrcanomicUnitItem.UnitSubType outType = SubTypeDetails.GetOutputType(
           mSq.GetOrcaUnits()[0].UnitItem.SubTypeValue );

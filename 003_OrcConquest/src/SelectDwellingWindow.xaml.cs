@@ -33,7 +33,7 @@ namespace OrcConquest
 			this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
 			mSqL = new List<Square>();
-			SelType = Utility.SelectionType.NothingSelected;
+			SelType = Utility.SelectionType.None;
 			Unit = null;
 			this.SelRow = -1;
 			this.SelCol = -1;
@@ -54,7 +54,7 @@ namespace OrcConquest
 			this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
 			this.mSqL = aSqL;
-			SelType = Utility.SelectionType.NothingSelected;
+			SelType = Utility.SelectionType.None;
 			Unit = null;
 			this.titleTb.Text = "Select a Dwelling to go to it.";
 			this.SelRow = -1;
@@ -237,7 +237,7 @@ namespace OrcConquest
 			// SelectedItem can be null when the selection is cleared, since the cast uses "as".
 			DwellingData addie = TvBox.SelectedItem as DwellingData;
 			this.Unit = null;
-			this.SelType = Utility.SelectionType.NoUnitsInSquare;
+			this.SelType = Utility.SelectionType.Square;
 			// The totals row carries Row and Col of -1, so choosing it changes only the selection
 			// state and opens nothing.
 			if (addie.Row < 0 || addie.Col < 0)
@@ -257,7 +257,7 @@ namespace OrcConquest
 			// Cleared after the modal dialog returns, so the square is darkened only while its
 			// city screen is open.
 			sq.DarkenOpacity = 0;
-			BuildQueue newQ = w.GetBuildQueue();
+			List<BuildQueueCommand> newQ = w.GetBuildQueue();
 
 			// The queue edited in the city screen replaces the town's queue before the labels and
 			// rows are recomputed, so the new figures reflect it.

@@ -94,9 +94,9 @@ namespace OrcConquest
 
             List<OrcanomicUnitItem.UnitSubType> facilityTypes = OrcanomicUnitItem.GetAllFacilityTypes();
             // With no human side found, the samples are built as NEUTRAL.
-            Side human = Work.mAlliances.GetHumanSide().GetValueOrDefault(Side.NEUTRAL);
+            Side human = Work.mAlliances.GetHumanSide().GetValueOrDefault(Side.OTHER);
             GameBoard gb = new GameBoard();
-            Square demoSq = new Square(0, 0, Terrain.TerrainType.Desert, 0, 0, new SpyList(), human);
+            Square demoSq = new Square(0, 0, Terrain.TerrainType.DESERT, 0, 0, new SpyList(), human);
             gb.Squares.Add(new List<Square>() { demoSq });
             foreach (UnitSubType oftype in facilityTypes)
             {
@@ -142,10 +142,10 @@ namespace OrcConquest
 
             List<SpyItem.UnitType> troopTypes = SpyItem.GetAllTroopTypes();
             GameBoard gb = new GameBoard();
-            Side human = Work.mAlliances.GetHumanSide().GetValueOrDefault(Side.NEUTRAL);
+            Side human = Work.mAlliances.GetHumanSide().GetValueOrDefault(Side.OTHER);
             // The scratch square copies the real hex's population, and the government level below,
             // so TownTypeBelow judges the same town size as the real hex.
-            Square demoSq = new Square(0, 0, Terrain.TerrainType.Desert, mSq.GetPopulation(), 0, new SpyList(), human);
+            Square demoSq = new Square(0, 0, Terrain.TerrainType.DESERT, mSq.GetPopulation(), 0, new SpyList(), human);
             // The government level is copied only when there is population, the one case where the
             // code reaches into Town on both squares.
             if (demoSq.GetPopulation() > 0)
@@ -160,7 +160,7 @@ namespace OrcConquest
                 {
                     // Engineers appear only in Orcanomics games; every other non-economic type
                     // passes this check.
-                    if (uType != SpyItem.UnitType.Engineer || bIsOrcanomics)
+                    if (uType != SpyItem.UnitType.WORKER || bIsOrcanomics)
                     {
                         if (Work.mAlliances.GetHumanPlayer().IsTechComplete(SpyItem.UnitTypeToTechType(uType), Work.TechDefs))
                         {
@@ -172,8 +172,8 @@ namespace OrcConquest
                                 int startingLevel = 1;
                                 int demoId = Work.GetNextId();
                                 string demoName = "unit_" + demoId.ToString();
-                                gb.AddSpyToLocation(0, 0, demoName, demoName, human, SpyItem.MissionType.Idle, startingLevel, uType,
-                                    SpyItem.IdentificationLevel.Full, new Point(0, 0), 0);
+                                gb.AddSpyToLocation(0, 0, demoName, demoName, human, SpyItem.MissionType.NONE, startingLevel, uType,
+                                    SpyItem.IdentificationLevel.FULLY, new Point(0, 0), 0);
                                 List<SpyItem> spies = gb.GetSquare(0, 0).Spies.TheListValue;
                                 // The newly added unit is taken to be last in the square's list.
                                 SpyItem demoSpy = spies[spies.Count - 1];

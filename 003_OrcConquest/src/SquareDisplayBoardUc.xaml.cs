@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using WpfGameLib;
 using NLog;
 using CommonLib;
+using Utility = OrcConquestLib.Utility;
 
 namespace OrcConquest
 {
@@ -351,7 +352,7 @@ namespace OrcConquest
 				boardPt = new System.Drawing.Point(sch.Hex.Col, sch.Hex.Row);
 				// A unit is looked up only when the pointer is over a unit image; over bare
 				// terrain the unit stays null while the board point is still reported.
-				if (sch.SelType == SelectedCoordHex.SelectType.Image)
+				if (sch.SelType == SelectedCoordHex.SelectType.SHAPE)
 				{
 					var sqr = Utility.Work.Board.GetSquare(sch.Hex.Row, sch.Hex.Col);
 					if (sqr != null)
@@ -419,8 +420,8 @@ namespace OrcConquest
 		}
 		public void DrawLegend(MapLegend? aMapLegend)
 		{
-			// Nothing is drawn when there is no legend or the legend type is None.
-			if (aMapLegend == null || aMapLegend.CurrentLegend == MapLegend.LegendType.None)
+			// Nothing is drawn when there is no legend or the legend type is NoLegend.
+			if (aMapLegend == null || aMapLegend.CurrentLegend == MapLegend.LegendType.NoLegend)
 				return;
 
 			int zoomLevel = Utility.ZoomImageCpx.ZoomLevel;

@@ -85,24 +85,24 @@ namespace OrcConquest
             int titleFontSize = 20;  // adjust these values as needed
             int descFontSize = 16;
 
-            List<SpyItem> actives = mBi.GetUnits(BattleItem.RequestType.ACTIVE);
-            List<SpyItem> defenders = mBi.GetUnits(BattleItem.RequestType.DEFENDERS);
-            List<SpyItem> shockTroops = mBi.GetUnits(BattleItem.RequestType.SHOCK_TROOPS);
+            List<SpyItem> actives = mBi.GetUnits(BattleItem.RequestType.ALL);
+            List<SpyItem> defenders = mBi.GetUnits(BattleItem.RequestType.DEFENDER);
+            List<SpyItem> shockTroops = mBi.GetUnits(BattleItem.RequestType.FIRST_ATTACKER);
 
             // Check if the unit is shock troops
             SpyItem sh = shockTroops.Find(x => x.IdValue == aUnit.IdValue);
             if (sh != null)
             {
-                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.SHOCK_TROOPS, titleFontSize, descFontSize);
+                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.FIRST_ATTACKER, titleFontSize, descFontSize);
             }
 
             // Check if unit is battle defender
             SpyItem bd = defenders.Find(x => x.IdValue == aUnit.IdValue);
-            // City defender applies only when the unit has not moved this turn, that is, when its
+            // Dug in applies only when the unit has not moved this turn, that is, when its
             // move points are still full.
             if (bd != null && aUnit.MovePoints == aUnit.MaxMovePoints)
             {
-                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.CITY_DEFENDER, titleFontSize, descFontSize);
+                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.DUGIN, titleFontSize, descFontSize);
             }
 
             // Check if unit is battle defender that is not shock troops
@@ -119,10 +119,10 @@ namespace OrcConquest
             {
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.ATTACKER, titleFontSize, descFontSize);
 
-                // The first-move bonus needs full move points, just like the city-defender check.
+                // The prepared-attack bonus needs full move points, just like the dug-in check.
                 if (aUnit.MovePoints == aUnit.MaxMovePoints)
                 {
-                    AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.ATTACKER_FIRST_MOVE, titleFontSize, descFontSize);
+                    AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.PREPARED_ATTACK, titleFontSize, descFontSize);
                 }
             }
 
@@ -130,19 +130,19 @@ namespace OrcConquest
             // and above all count as elite.
             if (aUnit.ExpLevel == 0)
             {
-                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.RAW_RECRUIT, titleFontSize, descFontSize);
+                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.RED_EXP, titleFontSize, descFontSize);
             }
             else if (aUnit.ExpLevel == 2)
             {
-                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.RAW_FIGHTER, titleFontSize, descFontSize);
+                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.BRONZE_EXP, titleFontSize, descFontSize);
             }
             else if (aUnit.ExpLevel == 3)
             {
-                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.VETERAN, titleFontSize, descFontSize);
+                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.SILVER_EXP, titleFontSize, descFontSize);
             }
             else if (aUnit.ExpLevel >= 4)
             {
-                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.ELITE, titleFontSize, descFontSize);
+                AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.GOLD_EXP, titleFontSize, descFontSize);
             }
 
             UnitSettings.BASIC_TYPE bt = Utility.mAllSettings.GetBasicUnitType(aUnit.UnType);
@@ -153,7 +153,7 @@ namespace OrcConquest
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.ARMORED, titleFontSize, descFontSize);
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.NOT_SOLDIER, titleFontSize, descFontSize);
             }
-            if (bt == UnitSettings.BASIC_TYPE.LOGISTICS || bt == UnitSettings.BASIC_TYPE.ARMORED)
+            if (bt == UnitSettings.BASIC_TYPE.OTHER || bt == UnitSettings.BASIC_TYPE.ARMORED)
             {
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.MOBILE, titleFontSize, descFontSize);
             }
@@ -217,7 +217,7 @@ namespace OrcConquest
             // cr.Name would then throw.
             System.Windows.Shapes.Rectangle cr = il.Sh as System.Windows.Shapes.Rectangle;
 
-            SpyItem.StatContents sc = SpyItem.StatContents.BRIEF;
+            SpyItem.StatContents sc = SpyItem.StatContents.BASIC;
             Grid stat = SpyItem.CreateSpyStatGrid(aUnit, cr, sc, tileSize);
             string unitImageName = cr.Name;
             System.Windows.Shapes.Rectangle unitRect = WpfGameLib.RectCanvas.CreateImageRectangle(stat, unitImageName, unitImageName);
