@@ -13,12 +13,12 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using static OrcConquestLib.Utility;
+using Utility = OrcConquestLib.Utility;
 using Point = System.Drawing.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Brushes = System.Drawing.Brushes;
 using WpfGameLib;
 using HexPathLib;
-using HexPathLib.Maze;
 
 namespace OrcConquest
 {
@@ -29,6 +29,8 @@ namespace OrcConquest
         public List<Rectangle> mAtkRetreatImages;
         public List<Rectangle> mDefLossImages;
         public List<Rectangle> mDefRetreatImages;
+        // Set by AdvanceAfterCombat: true once that round ended the battle (EndBattle has run).
+        public bool mBattleOver;
         Action<object> mHandleWaitState;
         MasterController mMasterController;
         BrushHolder mBrushHolder;
@@ -66,7 +68,7 @@ namespace OrcConquest
                 // The burst is centred on the point by subtracting half of 90% of the image size.
                 hspy.AddAnimationToCanvas(gc, hspy.Name, bp.X - xoff, bp.Y - yoff, 100 * 3, out err);
                 hspy.AddDoubleAnimation(1.0, 0.5, new TimeSpan(0, 0, 0, 0, 200), true, 10, Canvas.OpacityProperty, FillBehavior.Stop);
-                mAirburstList.AddToItems(hspy, SpriteAnimatedProperty.AnimStates.PreAnimation);
+                mAirburstList.AddToItems(hspy, SpriteAnimatedProperty.AnimStates.ACTIVE);
             }
 
             // With no points, no animation would ever finish to continue the queue, so the next
@@ -274,7 +276,7 @@ namespace OrcConquest
         public bool PullArgsQ_S(object aOtherArg1, out int aQueue, object aOtherArg2, out Utility.Side aSide, out string aErrmsg)
         {
             int localQueue;
-            aSide = Utility.Side.Max;
+            aSide = Utility.Side.UNKNOWN;
             // A negative queue number signals failure. aQueue still receives it so the caller can
             // log it.
             localQueue = WaitStateQueue.GetQueueNumber(aOtherArg1);
@@ -292,7 +294,7 @@ namespace OrcConquest
                 return false;
             }
 
-            aSide = localSide ?? Utility.Side.Max;
+            aSide = localSide ?? Utility.Side.UNKNOWN;
             aErrmsg = null;
             return true;
         }
@@ -359,7 +361,7 @@ namespace OrcConquest
             }
             // Index 0 is assumed to be the defender square, as in GetResolveBattleArgs.
             BattleItem battleItem = Work.Board.AttacksThisTurnL.GetByDefenderSquare(battleSquares[0].ToSqRc());
-            battleItem.AdvanceAfterCombat(round);
+            mBattleOver = battleItem.AdvanceAfterCombat(round);
 
             // update production and upkeep
             if(attackers.Count > 0 && !battleItem.IsComputerVsComputer())
@@ -456,9 +458,9 @@ namespace OrcConquest
             // These strings are sound names passed to the sound manager.
             soundStr = isHumanVictory ? "Applause" : "defeat";
 
-            // If no human side is found, this falls back to Side.Human and shows the Orc wording.
-            Side humanSide = OrcConquestLib.Utility.Work.mAlliances.GetHumanSide() ?? Side.Human;
-            if (humanSide == Side.Human)
+            // If no human side is found, this falls back to GREEN, the Orc side, and its wording.
+            Side humanSide = OrcConquestLib.Utility.Work.mAlliances.GetHumanSide() ?? Side.GREEN;
+            if (humanSide == Side.GREEN)
                 endMessage = isHumanVictory ? "Orcs dominate the world!" : "Orcs have been dominated!";
             else
                 endMessage = isHumanVictory ? (humanSide + " dominates the world!") : (humanSide + " has been defeated!");
@@ -508,14 +510,7 @@ namespace OrcConquest
         // --------------------------------------------------------------------------------
         public int ZoomLevelToPixSize()
         {
-            switch (Utility.ZoomImageCpx.ZoomLevel)
-            {
-                case 1: return RectCanvas.PixSize25;
-                case 2: return RectCanvas.PixSize50;
-                case 3: return RectCanvas.PixSize100;
-                default: return RectCanvas.PixSize200;
-            }
-
+            return Utility.ZoomLevelToPixSize(Utility.ZoomImageCpx.ZoomLevel);
         }
         #endregion
 
@@ -572,14 +567,14 @@ namespace OrcConquest
             int subQueueNum = WaitStateQueue.GetSubQueueNumber(aCurQueue);
 
             // This replaces the side's sub-queue with a fixed order: attacks, moves, research,
-            // builds, summary. Attacks are set up before moves, so units attack from where they
-            // started the turn.
+            // builds, then the battles of the attacks set up. Attacks are set up before moves, so
+            // units attack from where they started the turn.
             aNextStates.ReplaceQueue(subQueueNum, new WaitStateWithArgList(
                 new WaitStateWithArg(WaitState.CompSetupAttacks, subQueueNum, aCurSide, aVisualControl),
-                new WaitStateWithArg(WaitState.CompMoveOrders, subQueueNum, aCurSide, aVisualControl),
-                new WaitStateWithArg(WaitState.CompResearchOrders, subQueueNum, aCurSide, units, aVisualControl),
+                new WaitStateWithArg(WaitState.CompMoveOrders, subQueueNum, aCurSide, units, aVisualControl),
+                new WaitStateWithArg(WaitState.CompResearchOrders, subQueueNum, aCurSide, aVisualControl),
                 new WaitStateWithArg(WaitState.CompBuildOrders, subQueueNum, aCurSide, aVisualControl),
-                new WaitStateWithArg(WaitState.CompSummary, subQueueNum, aVisualControl)
+                new WaitStateWithArg(WaitState.QueueBattles, subQueueNum, aVisualControl)
                 ));
             mHandleWaitState(aNextStates);
         }
@@ -645,7 +640,7 @@ namespace OrcConquest
             aNextStates.ClearQueue(subQueueNum);
 
             PlayerItem player = Utility.Work.mAlliances.GetPlayerFromSide(aCurSide);
-            if (player == null || player.Ai == PlayerItem.AiType.Human)
+            if (player == null || player.Ai == PlayerItem.AiType.HUMAN)
             {
                 logger.Error("CompMoveOrders: aCurSide=" + aCurSide.ToString() + " either doesn't have a player, or is human - skipping");
                 mHandleWaitState(aNextStates);
@@ -669,9 +664,9 @@ namespace OrcConquest
         {
             List<SpyItem> reduced = new List<SpyItem>();
 
-            // AI types other than Passive and Aggressive get an empty list, so they issue no
+            // AI types other than SINGLE and NORMAL get an empty list, so they issue no
             // moves.
-            if (ai == PlayerItem.AiType.Passive || ai == PlayerItem.AiType.Aggressive)
+            if (ai == PlayerItem.AiType.SINGLE || ai == PlayerItem.AiType.NORMAL)
             {
                 reduced = CompMoveNormal(aCurSide, ai);
             }
@@ -699,9 +694,9 @@ namespace OrcConquest
                     continue;
                 }
 
-                // A passive AI moves only the first unit of the first eligible square, then stops
+                // A SINGLE AI moves only the first unit of the first eligible square, then stops
                 // for the whole turn.
-                if (ai == PlayerItem.AiType.Passive)
+                if (ai == PlayerItem.AiType.SINGLE)
                 {
                     // only a single unit moves
                     reduced.Add(sq.Spies[0]);
@@ -780,7 +775,7 @@ namespace OrcConquest
 
             // A computer player keeps its current research until it is finished. A new random tech
             // is picked only when none is active or the no-research entry is set.
-            if (player.CurrentResearch != null && player.CurrentResearch.TechTypeValue != TechDefItem.TechType.NoResearchFound)
+            if (player.CurrentResearch != null && player.CurrentResearch.TechTypeValue != TechDefItem.TechType.INVALID)
             {
                 mHandleWaitState(aNextStates);
                 return;
@@ -830,7 +825,7 @@ namespace OrcConquest
                 return;
             }
 
-            Side humanSide = Utility.Work.mAlliances.GetHumanSide() ?? Side.Max;
+            Side humanSide = Utility.Work.mAlliances.GetHumanSide() ?? Side.UNKNOWN;
             town.DoBuildOrders(aSq, humanSide);
 
             mHandleWaitState(aNextStates);
@@ -884,9 +879,9 @@ namespace OrcConquest
 
             int subQueueNum = WaitStateQueue.GetSubQueueNumber(aCurQueue);
 
-            // A side gets a full turn if it has a capital, or has units and is not Ghost.
+            // A side gets a full turn if it has a capital, or has units and is not OTHER (neutral).
             // Otherwise it only runs the non-player end-of-turn calculations.
-            if (capital != null || (v.Count > 0 && aCurSide != Side.Ghost))
+            if (capital != null || (v.Count > 0 && aCurSide != Side.OTHER))
             {
                 List<ResultLine> turnMsg;
                 // Turn messages are shown only to human players, and only when explain lines exist
@@ -901,9 +896,10 @@ namespace OrcConquest
                     aNextStates.ReplaceQueue(subQueueNum,
                         new WaitStateWithArgList(
                             new WaitStateWithArg(WaitState.CenterOnSquare2, subQueueNum, aCurSide, aVisualControl),                 // center on capital
-                            new WaitStateWithArg(WaitState.EndOfPlayerTurnCalcs, subQueueNum, aCurSide, capital, v, aVisualControl), // all the turn stuff
-                            new WaitStateWithArg(WaitState.RepaintUi, aVisualControl),                                               // redraw
-                            new WaitStateWithArg(WaitState.DisplayMessage, turnMsg)                                                 // message box
+                            new WaitStateWithArg(WaitState.EitherInit, subQueueNum, aCurSide, aVisualControl),                      // all the turn stuff
+                            new WaitStateWithArg(WaitState.CompDoOrders, subQueueNum, aCurSide, capital, v, aVisualControl),        // computer orders
+                            new WaitStateWithArg(WaitState.RedrawBattleSquares, aVisualControl),                                    // redraw
+                            new WaitStateWithArg(WaitState.ShowResultBox, turnMsg)                                                  // message box
                         ));
                 }
                 else
@@ -911,8 +907,9 @@ namespace OrcConquest
                     aNextStates.ReplaceQueue(subQueueNum,
                         new WaitStateWithArgList(
                             new WaitStateWithArg(WaitState.CenterOnSquare2, subQueueNum, aCurSide, aVisualControl),                 // center on capital
-                            new WaitStateWithArg(WaitState.EndOfPlayerTurnCalcs, subQueueNum, aCurSide, capital, v, aVisualControl), // all the turn stuff
-                            new WaitStateWithArg(WaitState.RepaintUi, aVisualControl)                                               // redraw
+                            new WaitStateWithArg(WaitState.EitherInit, subQueueNum, aCurSide, aVisualControl),                      // all the turn stuff
+                            new WaitStateWithArg(WaitState.CompDoOrders, subQueueNum, aCurSide, capital, v, aVisualControl),        // computer orders
+                            new WaitStateWithArg(WaitState.RedrawBattleSquares, aVisualControl)                                     // redraw
                         ));
                 }
             }
@@ -920,8 +917,8 @@ namespace OrcConquest
             {
                 aNextStates.ReplaceQueue(subQueueNum,
                     new WaitStateWithArgList(
-                        new WaitStateWithArg(WaitState.EndOfTurnCalcsNonPlayer, subQueueNum, aCurSide, null, null, null),       // all the turn stuff
-                        new WaitStateWithArg(WaitState.RepaintUi, aVisualControl)                                               // redraw
+                        new WaitStateWithArg(WaitState.MinimumInit, subQueueNum, aCurSide),                                         // all the turn stuff
+                        new WaitStateWithArg(WaitState.RedrawBattleSquares, aVisualControl)                                         // redraw
                     ));
             }
             mHandleWaitState(aNextStates);
@@ -976,7 +973,7 @@ namespace OrcConquest
                 List<SpyItem> attackers = new List<SpyItem>();
                 List<SpyItem> defenders = new List<SpyItem>();
 
-                List<Square> squares = battle.GetSquares(BattleItem.RequestType.AllSquares);
+                List<Square> squares = battle.GetSquares(BattleItem.RequestType.ALL);
 
                 int round;
                 List<ResultLine> combatLog = new List<ResultLine>();
@@ -984,8 +981,8 @@ namespace OrcConquest
                 // defenders are re-read every round so that units removed last round drop out.
                 for (round = 1; round <= 6; round++)
                 {
-                    attackers = battle.GetUnits(BattleItem.RequestType.AttackerUnits);
-                    defenders = battle.GetUnits(BattleItem.RequestType.DefenderUnits);
+                    attackers = battle.GetUnits(BattleItem.RequestType.ATTACKER);
+                    defenders = battle.GetUnits(BattleItem.RequestType.DEFENDER);
 
                     ResolveBattleRound(aDefSt, attackers, defenders, round, combatLog);
 
@@ -1280,14 +1277,14 @@ namespace OrcConquest
                 {
                     aLossUnits.Add(new Tuple<Point, SpyItem>(loc, iter));
                     string name = Utility.SpaceToUnderscore(iter.NameValue);
-                    iter.FillSprite("fspy" + name, 0, 0, SpyItem.StatContents.SpyHpMorale, Utility.ZoomImageCpx.ZoomLevel);
+                    iter.FillSprite("fspy" + name, 0, 0, SpyItem.StatContents.HIGH, Utility.ZoomImageCpx.ZoomLevel);
                     aLossImages.Add(iter.ImageRect.ToRectangle());
                 }
                 else if (( iter.GetEffectiveHp() < 1)  && aCurRound >= 3)
                 {
                     aRetreatUnits.Add(new Tuple<Point, SpyItem>(loc, iter));
                     string name = Utility.SpaceToUnderscore(iter.NameValue);
-                    iter.FillSprite("fspy" + name, 0, 0, SpyItem.StatContents.SpyHpMorale, Utility.ZoomImageCpx.ZoomLevel);
+                    iter.FillSprite("fspy" + name, 0, 0, SpyItem.StatContents.HIGH, Utility.ZoomImageCpx.ZoomLevel);
                     aRetreatImages.Add(iter.ImageRect.ToRectangle());
                 }
             }
@@ -1325,7 +1322,7 @@ namespace OrcConquest
             TechDefItem cur = player.CurrentResearch;
             // With nothing to research, half the science points become trade and the rest are
             // lost. For example, 15 science adds 7 trade.
-            if (cur == null || cur.TechTypeValue == TechDefItem.TechType.NoResearchFound)
+            if (cur == null || cur.TechTypeValue == TechDefItem.TechType.INVALID)
             {
                 player.TradeAmt += player.ScienceAmt / 2;
                 player.ScienceAmt = 0;
@@ -1357,7 +1354,7 @@ namespace OrcConquest
                 player.TradeAmt += (ti.ProgressValue - td.CostValue) / 2;
                 ti.ProgressValue = td.CostValue;
                 ti.CurLevelValue++;
-                player.CurrentResearch = Utility.Work.TechDefs.GetTechType(TechDefItem.TechType.NoResearchFound);
+                player.CurrentResearch = Utility.Work.TechDefs.GetTechType(TechDefItem.TechType.INVALID);
             }
         }
         // end DoResearch

@@ -13,6 +13,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using WpfGameLib;
 using MyTupleIntInt = OrcConquestLib.MyTupleIntInt;
+using Utility = OrcConquestLib.Utility;
 
 namespace OrcConquest
 {
@@ -221,36 +222,36 @@ namespace OrcConquest
             new SubTypeDetails(new TagBmp("crosshairs", "pack://application:,,,/Images/crosshairs.png")),
 
             new SubTypeDetails(new TagBmp("spgenFarm01", "pack://application:,,,/Images/Orcanomics/spgenFarm01.png"),
-                OrcanomicUnitItem.UnitSubType.None, "Farm",
-                "Generator - Creates Food each turn", OrcanomicUnitItem.UnitSubType.Food),
+                OrcanomicUnitItem.UnitSubType.GEN_FARM, "Farm",
+                "Generator - Creates Food each turn", OrcanomicUnitItem.UnitSubType.STOR_FOOD),
 
             new SubTypeDetails(new TagBmp("spFacBread01", "pack://application:,,,/Images/Orcanomics/spFacBread01.png"),
-                OrcanomicUnitItem.UnitSubType.FactoryBread, "Bread Factory",
-                "Factory - Converts Food to Bread", OrcanomicUnitItem.UnitSubType.Bread),
+                OrcanomicUnitItem.UnitSubType.FAC_BREAD, "Bread Factory",
+                "Factory - Converts Food to Bread", OrcanomicUnitItem.UnitSubType.STOR_BREAD),
 
             new SubTypeDetails(new TagBmp("spgenLog01", "pack://application:,,,/Images/Orcanomics/spgenLog01.png"),
-                OrcanomicUnitItem.UnitSubType.Log, "Logging Camp",
-                "Generator - Generates Logs each turn", OrcanomicUnitItem.UnitSubType.Wood),
+                OrcanomicUnitItem.UnitSubType.GEN_LOG, "Logging Camp",
+                "Generator - Generates Logs each turn", OrcanomicUnitItem.UnitSubType.STOR_LOG),
 
             new SubTypeDetails(new TagBmp("spFacLumber01", "pack://application:,,,/Images/Orcanomics/spFacLumber01.png"),
-                OrcanomicUnitItem.UnitSubType.FactoryLumber, "Sawmill",
-                "Factory - Converts Logs to Lumber", OrcanomicUnitItem.UnitSubType.Lumber),
+                OrcanomicUnitItem.UnitSubType.FAC_LUMBER, "Sawmill",
+                "Factory - Converts Logs to Lumber", OrcanomicUnitItem.UnitSubType.STOR_LUMBER),
 
             new SubTypeDetails(new TagBmp("spstorage01", "pack://application:,,,/Images/Orcanomics/spstorage01.png"),
-                OrcanomicUnitItem.UnitSubType.Storage, "Storage",
-                "Stores a variety of goods for other facilities to use", OrcanomicUnitItem.UnitSubType.Food),
+                OrcanomicUnitItem.UnitSubType.STOR_ALL, "Storage",
+                "Stores a variety of goods for other facilities to use", OrcanomicUnitItem.UnitSubType.STOR_FOOD),
 
             new SubTypeDetails(new TagBmp("spstorFood01", "pack://application:,,,/Images/Orcanomics/spstorFood01.png"),
-                OrcanomicUnitItem.UnitSubType.Food, "Food"),
+                OrcanomicUnitItem.UnitSubType.STOR_FOOD, "Food"),
 
             new SubTypeDetails(new TagBmp("spstorBread01", "pack://application:,,,/Images/Orcanomics/spstorBread01.png"),
-                OrcanomicUnitItem.UnitSubType.Bread, "Bread"),
+                OrcanomicUnitItem.UnitSubType.STOR_BREAD, "Bread"),
 
             new SubTypeDetails(new TagBmp("spstorLumber01", "pack://application:,,,/Images/Orcanomics/spstorLumber01.png"),
-                OrcanomicUnitItem.UnitSubType.Lumber, "Lumber"),
+                OrcanomicUnitItem.UnitSubType.STOR_LUMBER, "Lumber"),
 
             new SubTypeDetails(new TagBmp("spstorWood01", "pack://application:,,,/Images/Orcanomics/spstorWood01.png"),
-                OrcanomicUnitItem.UnitSubType.Wood, "Log"),
+                OrcanomicUnitItem.UnitSubType.STOR_LOG, "Log"),
 
 
             new SubTypeDetails(new TagBmp("spiarrownw", "pack://application:,,,/Images/Orcanomics/spiarrownw.png")),
@@ -456,56 +457,56 @@ namespace OrcConquest
             {
                 case "chargeScen":
                     //Give men lots of money and research, intermediate level tech
-                    PlayerItem men = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.Men);
+                    PlayerItem men = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.WHITE);
                     techList = TechDefItem.GetIntermediateTechs();
                     men.FoodAmt = 1000;
                     men.TradeAmt = 500;
-                    FulfillTechList(Utility.Side.Men, techList);
+                    FulfillTechList(Utility.Side.WHITE, techList);
 
-                    Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.Orcs);
+                    Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.GREEN);
 
-                    Utility.Work.Board.SideOnlyColumn(Utility.Side.Orcs, 0);
+                    Utility.Work.Board.SideOnlyColumn(Utility.Side.GREEN, 0);
 
-                    Utility.Work.mAlliances.GetPlayerCapital(Utility.Side.Orcs);
+                    Utility.Work.mAlliances.GetPlayerCapital(Utility.Side.GREEN);
 
-                    Utility.Work.Board.SideOnlyColumn(Utility.Side.Orcs, data.ChargeLineCol - 1);
+                    Utility.Work.Board.SideOnlyColumn(Utility.Side.GREEN, data.ChargeLineCol - 1);
 
                     Utility.Work.mEvents = EventList.CreateChargeEvents(data.ChargeLineCol - 1, out int eventTurnNum);
                     // The game's last turn comes from the charge event list, so the scenario ends
                     // on the turn its final event is scheduled for.
                     Utility.Work.mLastTurn = eventTurnNum;
 
-                    FulfillTechList(Utility.Side.Orcs, techList);
+                    FulfillTechList(Utility.Side.GREEN, techList);
 
                     break;
 
                 case "goldenHordeScen":
                     //Orc gets lots of cavalry
-                    Utility.Work.Board.ConvertNeutralsToSide(Utility.Side.White);
+                    Utility.Work.Board.ConvertNeutralsToSide(Utility.Side.WHITE);
                     PlayerItem hp = Utility.Work.mAlliances.GetHumanPlayer();
-                    Utility.Work.Board.PlaceGoldenTroops(hp, 2, SpyItem.UnitType.Cavalry);
+                    Utility.Work.Board.PlaceGoldenTroops(hp, 2, SpyItem.UnitType.HVY_CAV);
 
                     techList = TechDefItem.GetAdvancedTechs();
                     // Tech definitions outside the advanced list are removed first, so the
                     // following FulfillTechList calls and later research only see advanced techs.
                     Utility.Work.TechDefs.ClearAllTechsBesides(techList);
 
-                    PlayerItem orc2 = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.Orcs);
+                    PlayerItem orc2 = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.GREEN);
                     orc2.FoodAmt = 1000;
                     orc2.TradeAmt = 500;
                     // The unit cap is raised here at setup instead of being earned during play.
                     orc2.MaxUnits = 20;  //from start
-                    FulfillTechList(Utility.Side.Orcs, techList);
+                    FulfillTechList(Utility.Side.GREEN, techList);
 
-                    PlayerItem white = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.White);
+                    PlayerItem white = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.WHITE);
                     white.MaxUnits = 50;  //from start
-                    FulfillTechList(Utility.Side.White, techList);
+                    FulfillTechList(Utility.Side.WHITE, techList);
                     break;
 
                 case "treasureScen":
                     techList = TechDefItem.GetIntermediateTechs();
-                    FulfillTechList(Utility.Side.Orcs, techList);
-                    FulfillTechList(Utility.Side.Black, techList);
+                    FulfillTechList(Utility.Side.GREEN, techList);
+                    FulfillTechList(Utility.Side.BLACK, techList);
                     break;
 
                 case "moveAlliance":
@@ -538,7 +539,7 @@ namespace OrcConquest
         }
 
         /// <summary>
-        /// Alliances are numbered from 1 in PlayerPosL order, and Nawt entries are skipped without
+        /// Alliances are numbered from 1 in PlayerPosL order, and NONE entries are skipped without
         /// using a number. The neutral side is always added as alliance 5, looked up by that
         /// number.
         /// </summary>
@@ -553,20 +554,20 @@ namespace OrcConquest
                 Utility.Work.mAlliances = new AllianceList();
             }
 
-            Utility.Side playerSide = Utility.Side.Orcs;
+            Utility.Side playerSide = Utility.Side.GREEN;
             int playerInd = 1;
             bool allyCo = false; 
 
             foreach (PlayerPosition pp in aData.PlayerPosL)
             {
-                if (pp.Ai == PlayerItem.AiType.Nawt)
+                if (pp.Ai == PlayerItem.AiType.NONE)
                 {
                     continue;
                 }
                 playerSide = Utility.mAllSettings.GetSideValueFromPlayerKey(pp.Key);
-                // An alliance is flagged true when its side's AI in the generator data is Human.
+                // An alliance is flagged true when its side's AI in the generator data is HUMAN.
                 allyCo = (aData.GetSideAi(playerSide)
-                    == PlayerItem.AiType.Human);
+                    == PlayerItem.AiType.HUMAN);
 
                 Alliance a = new Alliance(playerSide.ToString() + " Alliance", playerInd,
                     0, 0, new PlayerList(), allyCo);
@@ -583,8 +584,8 @@ namespace OrcConquest
             //Setting neutral player ai level
             int neutralAi;
             // Neutral AI level is 1 for Medium or Hard neutral difficulty and 0 otherwise.
-            if (aData.NeuDiff == Utility.NeutralDifficulty.Medium ||
-                aData.NeuDiff == Utility.NeutralDifficulty.Hard)
+            if (aData.NeuDiff == Utility.NeutralDifficulty.MEDIUM ||
+                aData.NeuDiff == Utility.NeutralDifficulty.HARD)
             {
                 neutralAi = 1;
             }
@@ -599,9 +600,9 @@ namespace OrcConquest
             Utility.Work.mAlliances.AddItem(a5);
 
             a5 = Utility.Work.mAlliances.GetAllianceFromAllNum(5);
-            a5.AddPlayer(Utility.Side.Neutral,
-                Utility.mAllSettings.GetPlayerKeyFromSideValue(Utility.Side.Neutral),
-                -1, -1, PlayerItem.AiType.Neutral, 200, 0, 100, 0, neuTl, "normal", neutralAi);
+            a5.AddPlayer(Utility.Side.OTHER,
+                Utility.mAllSettings.GetPlayerKeyFromSideValue(Utility.Side.OTHER),
+                -1, -1, PlayerItem.AiType.STAGNANT, 200, 0, 100, 0, neuTl, "normal", neutralAi);
 
             // mHumanPlayer is cached only after every player exists.
             mHumanPlayer = Utility.Work.mAlliances.GetHumanPlayer();
@@ -631,23 +632,23 @@ namespace OrcConquest
 
         /// <summary>
         /// Gives players map corners for capital placement, from four options. A human with Corner
-        /// None gets a random corner, which is removed from the options. A RandomLeftRight entry
-        /// gets the corner opposite the human's, or opposite TopLeft when there is no human. Every
-        /// other None or RandomLeftRight entry draws from what remains. Once all four are used, the
-        /// rest get NoCapital.
+        /// CORNER gets a random corner, which is removed from the options. An OPPCORNER entry gets
+        /// the corner opposite the human's, or opposite NW when there is no human. Every other
+        /// CORNER or OPPCORNER entry draws from what remains. Once all four are used, the rest get
+        /// NoCapital.
         /// </summary>
         private void AssignCorners(ScenarioSetting scenSettings)
         {
             PlayerPosition orc = null; 
             List<Utility.CornerType> cornerOptions = new List<Utility.CornerType> {
-                Utility.CornerType.TopLeft, Utility.CornerType.BotLeft,
-                Utility.CornerType.TopRight, Utility.CornerType.BotRight
+                Utility.CornerType.NW, Utility.CornerType.SW,
+                Utility.CornerType.NE, Utility.CornerType.SE
             };
-            orc = scenSettings.PlayerPosL.Find(x => x.Ai == PlayerItem.AiType.Human);
+            orc = scenSettings.PlayerPosL.Find(x => x.Ai == PlayerItem.AiType.HUMAN);
             int rnd;
             if (orc != null)
             {
-                if (orc.Corner == Utility.CornerType.None)
+                if (orc.Corner == Utility.CornerType.CORNER)
                 {
                     rnd = Utility.rnd.Next(cornerOptions.Count);
                     orc.Corner = cornerOptions[rnd];
@@ -655,19 +656,19 @@ namespace OrcConquest
                 }
             }
             PlayerPosition man = scenSettings.PlayerPosL.Find(x => x.Corner
-                == Utility.CornerType.RandomLeftRight);
+                == Utility.CornerType.OPPCORNER);
             if (man != null)
             {
-                // Only the first RandomLeftRight entry is matched here. After assignment it no
-                // longer holds RandomLeftRight, so the loop below skips it.
-                Utility.CornerType cOrc = ScenarioSetting.GetOppCornerEntry(orc?.Corner ?? Utility.CornerType.TopLeft);
+                // Only the first OPPCORNER entry is matched here. After assignment it no longer
+                // holds OPPCORNER, so the loop below skips it.
+                Utility.CornerType cOrc = ScenarioSetting.GetOppCornerEntry(orc?.Corner ?? Utility.CornerType.NW);
                 man.Corner = cOrc;
                 cornerOptions.Remove(cOrc);
             }
             foreach (PlayerPosition pp in scenSettings.PlayerPosL)
             {
-                if (pp.Corner == Utility.CornerType.RandomLeftRight
-                    || pp.Corner == Utility.CornerType.None)
+                if (pp.Corner == Utility.CornerType.OPPCORNER
+                    || pp.Corner == Utility.CornerType.CORNER)
                 {
                     // A fifth placed player, or a later one, finds no corner left and gets no
                     // capital.
@@ -695,8 +696,8 @@ namespace OrcConquest
             foreach (TechDefItem.TechType tt in aFillTechs)
             {
                 //These techs don't cost anything so skip them.
-                if (tt == TechDefItem.TechType.Tutorial || 
-                    tt == TechDefItem.TechType.Commercial)
+                if (tt == TechDefItem.TechType.TUTORIAL || 
+                    tt == TechDefItem.TechType.COMMERCIAL)
                 { 
                     continue;
                 }
@@ -757,16 +758,16 @@ namespace OrcConquest
             }
             Utility.Work.mAlliances.AddItem(new Alliance("Orc Alliance", 1, 0, 0, new PlayerList(), true));
 
-            PlayerItem player = CreatePlayer(Utility.Side.Orcs, PlayerItem.AiType.Human);
+            PlayerItem player = CreatePlayer(Utility.Side.GREEN, PlayerItem.AiType.HUMAN);
             Utility.Work.mAlliances.AddPlayer(1, player);
             mHumanPlayer = Utility.Work.mAlliances.GetHumanPlayer();
 
             Utility.Work.mAlliances.AddItem(new Alliance("Black Alliance", 2, 0, 0, new PlayerList(), false));
-            player = CreatePlayer(Utility.Side.Black, PlayerItem.AiType.Co);
+            player = CreatePlayer(Utility.Side.BLACK, PlayerItem.AiType.NORMAL);
             Utility.Work.mAlliances.AddPlayer(2, player);
 
             Utility.Work.mAlliances.AddItem(new Alliance("Other Alliance", 5, 0, 0, new PlayerList(), false));
-            player = CreatePlayer(Utility.Side.Neutral, PlayerItem.AiType.Neutral);
+            player = CreatePlayer(Utility.Side.OTHER, PlayerItem.AiType.STAGNANT);
             Utility.Work.mAlliances.AddPlayer(5, player);
         }
 
@@ -813,7 +814,7 @@ namespace OrcConquest
             AssignImagesToAllTroops(mMap1.gc);
 
             Utility.Side hs = Utility.Work.mAlliances.GetHumanSide()
-                ?? Utility.Side.None;
+                ?? Utility.Side.UNKNOWN;
 
             Square cap = Utility.Work.Board.GetCapital(hs);
             if (cap != null)
@@ -866,85 +867,85 @@ namespace OrcConquest
 
             //Dwelling-------------------------------------------
 
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.VillageUpgrade, "Upgrade Dwelling to Village",
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.VILLAGE, "Upgrade Dwelling to Village",
                 new List<TechDefItem.TechType>(), 1, 1));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.TownUpgrade, "Upgrade Dwelling to Town",
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.TOWN, "Upgrade Dwelling to Town",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.VillageUpgrade
+                    TechDefItem.TechType.VILLAGE
                 }, 1, 100));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.CityUpgrade, "Upgrade Dwelling to City",
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.CITY, "Upgrade Dwelling to City",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.TownUpgrade
+                    TechDefItem.TechType.TOWN
                 }, 1, 300));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.MetropolisUpgrade, "Upgrade Dwelling to Metropolis",
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.METROPOLIS, "Upgrade Dwelling to Metropolis",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.CityUpgrade
+                    TechDefItem.TechType.CITY
                 }, 1, 600));
 
             //Unit---------------------------------------------
 
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.LightInfantry,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.LIGHT_INFANTRY,
                 "Build Light Infantry Unit", new List<TechDefItem.TechType>(), 1, 100));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.LightArcher,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.LIGHT_ARCHER,
                 "Build Light Archer Unit", new List<TechDefItem.TechType>(), 1, 200));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.LightCavalry,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.LIGHT_CAVALRY,
                 "Build Light Cavalry Unit", new List<TechDefItem.TechType>(), 1, 250));
 
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.MediumInfantry,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.MEDIUM_INFANTRY,
                 "Build Medium Infantry Unit",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.LightInfantry
+                    TechDefItem.TechType.LIGHT_INFANTRY
                 }, 1, 200));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.MediumArcher,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.MEDIUM_ARCHER,
                 "Build Medium Archer Unit",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.LightArcher
+                    TechDefItem.TechType.LIGHT_ARCHER
                 }, 1, 400));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.MediumCavalry,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.MEDIUM_CAVALRY,
                 "Build Medium Cavalry Unit",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.LightCavalry
+                    TechDefItem.TechType.LIGHT_CAVALRY
                 }, 1, 500));
 
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.HeavyInfantry,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.HEAVY_INFANTRY,
                 "Build Heavy Infantry Unit",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.MediumInfantry
+                    TechDefItem.TechType.MEDIUM_INFANTRY
                 }, 1, 400));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.HeavyArcher,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.HEAVY_ARCHER,
                 "Build Heavy Archer Unit",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.MediumArcher
+                    TechDefItem.TechType.MEDIUM_ARCHER
                 }, 1, 500));
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.HeavyCavalry,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.HEAVY_CAVALRY,
                 "Build Heavy Cavalry Unit",
                 new List<TechDefItem.TechType>()
                 {
-                    TechDefItem.TechType.MediumCavalry
+                    TechDefItem.TechType.MEDIUM_CAVALRY
                 }, 1, 600));
 
             //for Orcanomics-----------------------------------
 
-            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.Commercial,
+            Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.COMMERCIAL,
                 "Commercial Research", new List<TechDefItem.TechType>(), 1, 1));
 
             // Worker and factory techs exist only in Orcanomics games.
             if (aIsOrcanomics)
             {
-                Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.Worker,
+                Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.WORKER,
                     "Build Worker Unit", new List<TechDefItem.TechType>(), 1, 300));
 
-                Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.FactoryBread,
+                Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.FACTORY_BREAD,
                     "Allows Building Bread Factory", new List<TechDefItem.TechType>(), 1, 300));
-                Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.FactoryLumber,
+                Utility.Work.TechDefs.AddItem(new TechDefItem(TechDefItem.TechType.FACTORY_LUMBER,
                     "Allows Building Lumber Factory", new List<TechDefItem.TechType>(), 1, 300));
             }
         }
@@ -1072,6 +1073,9 @@ namespace OrcConquest
                 case Utility.WaitState.EitherTurnSeq:
                     WaitPopper(EitherTurnSequence, wsq);
                     break;
+                case Utility.WaitState.CenterOnSquare2:
+                    WaitPopper(CenterOnSquare2, wsq);
+                    break;
                 case Utility.WaitState.EitherInit:
                     WaitPopper(EitherInit, wsq);
                     break;
@@ -1140,9 +1144,9 @@ namespace OrcConquest
                     WaitPopper(EndGameCheck, wsq);
                     break;
 
-                // OrdFin is the terminator of a queued list. It is deliberately not passed through
-                // WaitPopper, so nothing is popped and no further HandleWaitState call is made;
-                // the chain stops here.
+                // OrdFin is the terminator of a queued list, and what GetNextWsa returns once every
+                // queue is empty. It is deliberately not passed through WaitPopper, so nothing is
+                // popped and no further HandleWaitState call is made; the chain stops here.
                 case Utility.WaitState.OrdFin:
                     //Does nothing, but it needs to be here so that orders
                     //finished waitstates don't cause an error.
@@ -1167,7 +1171,7 @@ namespace OrcConquest
             VictoryCondition.GameEndType conditionEnding = default;
             string aWinner = default;
             if (!Utility.Work.Board.IsGameEnding(Utility.Work.mAlliances.GetHumanSide()
-                .GetValueOrDefault(), ref conditionEnding, ref strLAnnounce, ref aWinner))
+                .GetValueOrDefault(), out conditionEnding, out strLAnnounce, out aWinner))
             {
                 ResultBox.ShowError("EndGameList: Game not ending after all", null);
                 return;
@@ -1175,7 +1179,7 @@ namespace OrcConquest
 
             // Only a Player ending counts as a human win; ally and other endings take the losing
             // branch.
-            bool humanWon = (conditionEnding == VictoryCondition.GameEndType.Player);
+            bool humanWon = (conditionEnding == VictoryCondition.GameEndType.VICTORY);
 
             mAirBurstSupport.SetEndingArgs(humanWon, aWinner,
                 out string sound1, out string sound2, out strLAnnounce);
@@ -1635,6 +1639,36 @@ namespace OrcConquest
         }
 
         /// <summary>
+        /// Centres the view on the side's capital at the start of its turn. A side without a
+        /// capital keeps the current view.
+        /// </summary>
+        private bool CenterOnSquare2(WaitStateWithArg wa, WaitStateQueue aNextStates)
+        {
+            if (!mAirBurstSupport.PullArgsQ_S(wa.OtherArg1, out int queueNumber,
+                wa.OtherArg2, out Utility.Side side, out string err))
+            {
+                aNextStates.Clear();
+                ResultBox.ShowError("CenterOnSquare2: failed to get args: "
+                    + err, null);
+                return false;
+            }
+
+            if (!(wa.OtherArg3 is SquareDisplayBoardUc grid))
+            {
+                aNextStates.Clear();
+                ResultBox.ShowError("CenterOnSquare2: no display device", null);
+                return false;
+            }
+
+            Square cap = Utility.Work.Board.GetCapital(side);
+            if (cap != null)
+            {
+                mMasterController.CenterOnSquare(cap.Col, cap.Row, true, grid);
+            }
+            return false;
+        }
+
+        /// <summary>
         /// This handler does nothing for the human side and returns false; orders apply only to
         /// computer sides.
         /// </summary>
@@ -1830,7 +1864,7 @@ namespace OrcConquest
             mMasterController.mSelectedUnit = unit;
             saveSquare.Spies.TheListValue.Add(mMasterController.mSelectedUnit);
             mMasterController.mSelectedUnit.Specialty
-                = SpyItem.MissionType.Patrol;
+                = SpyItem.MissionType.NONE;
 
             mMasterController.mSelectedSquare = null;
             mMasterController.mSelectedUnit = null;
@@ -1916,7 +1950,7 @@ namespace OrcConquest
 
             // Only the first defender coordinate is used to locate the battle square. Item1 is the
             // row and Item2 is the column.
-            MyTupleIntInt dPt = bItem.GetRcs(BattleItem.RequestType.DefendL)[0];
+            MyTupleIntInt dPt = bItem.GetRcs(BattleItem.RequestType.DEFENDER)[0];
 
             if (!(wa.OtherArg3 is SquareDisplayBoardUc grid))
             {
@@ -2063,15 +2097,16 @@ namespace OrcConquest
 
         /// <summary>
         /// Ownership is rebuilt from scratch. Every square with units goes to the side of its first
-        /// unit, populated squares spread influence, and influence then reassigns ownership. Border
-        /// flags depend on the final ownership, so they come last.
+        /// unit, its dwelling with it (so entering an empty dwelling captures it and its flag
+        /// changes), populated squares spread influence, and influence then reassigns ownership.
+        /// Border flags depend on the final ownership, so they come last.
         /// </summary>
         public void DoInfluenceOwnership()
         {
             Utility.Work.Board.ClearInfluence();
             foreach (Square sq in Utility.Work.Board.GetUnitSquares())
             {
-                sq.Owner = sq.Spies[0].SideValue;
+                sq.SetOwner(sq.Spies[0].SideValue);
             }
             foreach (Square sq in Utility.Work.Board.GetPopulatedSquares())
             {
@@ -2089,7 +2124,7 @@ namespace OrcConquest
         {
             foreach (Square sq in Utility.Work.Board.GetAllSquares())
             {
-                if (sq.Owner == Utility.Side.None)
+                if (sq.Owner == Utility.Side.UNKNOWN)
                 {
                     sq.IsBorder = false;
                 }
@@ -2117,7 +2152,7 @@ namespace OrcConquest
 
             // Commercial research turns half the science into trade, using integer division, and
             // zeroes science. For example, 7 science adds 3 trade.
-            if (humanPl.CurrentResearch?.TechTypeValue == TechDefItem.TechType.Commercial)
+            if (humanPl.CurrentResearch?.TechTypeValue == TechDefItem.TechType.COMMERCIAL)
             {
                 humanPl.TradeAmt += humanPl.ScienceAmt / 2;
                 humanPl.ScienceAmt = 0;
@@ -2143,7 +2178,7 @@ namespace OrcConquest
             sb.AppendLine("  After deducting for maintenance, the dwellings will add " + aTradeProdTotal.ToString());
             sb.AppendLine("  to next turn's amount.  ");
             TechDefItem research = Utility.Work.mAlliances.GetHumanPlayer().CurrentResearch;
-            if (research == null || research.TechTypeValue == TechDefItem.TechType.Commercial)
+            if (research == null || research.TechTypeValue == TechDefItem.TechType.COMMERCIAL)
             {
                 sb.AppendLine("");
                 sb.AppendLine("  Commercial research will add 1/2 research points to trade amount.");
@@ -2159,7 +2194,7 @@ namespace OrcConquest
             sb.AppendLine("  Dwellings will add " + aResearchProdTotal.ToString() + " to next turn's amount.  ");
             sb.AppendLine("");
             TechDefItem research = Utility.Work.mAlliances.GetHumanPlayer().CurrentResearch;
-            if (research == null || research.TechTypeValue == TechDefItem.TechType.Commercial)
+            if (research == null || research.TechTypeValue == TechDefItem.TechType.COMMERCIAL)
             {
                 sb.AppendLine("  Commercial research will add to trade amount.");
             }
@@ -2339,7 +2374,7 @@ namespace OrcConquest
                 return;
             }
             ResultBox.Show("Success", "Game saved successfully", null, false,
-                ResultBox.CenterState.None, System.Windows.Forms.MessageBoxButtons.OK);
+                ResultBox.CenterState.NONE, System.Windows.Forms.MessageBoxButtons.OK);
         }
 
         /// <summary>
@@ -2380,7 +2415,7 @@ namespace OrcConquest
             string aWinner = default;
             List<ResultLine> strLAnnounce = default;
             if (Utility.Work.Board.IsGameEnding(Utility.Work.mAlliances.GetHumanSide().GetValueOrDefault(),
-                ref conditionEnding, ref strLAnnounce, ref aWinner))
+                out conditionEnding, out strLAnnounce, out aWinner))
             {
                 mIgnoreEvents = false;
                 WaitStateWithArgList wsaL = new WaitStateWithArgList(
