@@ -408,6 +408,10 @@ namespace OrcConquestLib
 
             int tradeprod = GetTradeProduction(tradeScore, BuildQueue.Count, out s, out _, out _, out _, out _);
             aPl.TradeAmt += tradeprod;
+            if (BuildQueue.Count < 1)
+            {
+                IndSaved = 0;
+            }
 
             int scienceprod = GetScienceProduction(scienceScore, out s, out _, out _, out _);
             aPl.ScienceAmt += scienceprod;
