@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using HexPathLib;
 using OrcConquestLib;
 using Xunit;
 using Side = OrcConquestLib.Utility.Side;
@@ -15,18 +13,8 @@ namespace OrcConquest.Tests
     {
         public MapRulesTests()
         {
-            Utility.mAllSettings = new AllSettings();
-            Utility.mAllSettings.mTownSettings.CreateTownTypes();
-            Utility.mAllSettings.mTerrainSettings.CreateTerrainTypes();
-            Utility.Work = new WorkingValues();
-            RingList.LoadRingLists(ref Utility.mEvenRings, ref Utility.mOddRings);
-            for (int r = 0; r < 9; r++)
-            {
-                var row = new List<Square>();
-                for (int c = 0; c < 9; c++)
-                    row.Add(new Square(r, c, TerType.CLEAR, 0, 0, null, Side.UNKNOWN));
-                Utility.Work.Board.Squares.Add(row);
-            }
+            TestGame.Start();
+            TestGame.PlainBoard(9, 9);
         }
 
         private static (int, int, int) Totals(Side aSide)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using HexPathLib;
 using OrcConquestLib;
 using Xunit;
 using Side = OrcConquestLib.Utility.Side;
@@ -18,25 +17,7 @@ namespace OrcConquest.Tests
     {
         public SquareTests()
         {
-            Utility.mAllSettings = new AllSettings();
-            Utility.mAllSettings.mTownSettings.CreateTownTypes();
-            Utility.mAllSettings.mTerrainSettings.CreateTerrainTypes();
-            Utility.Work = new WorkingValues();
-            RingList.LoadRingLists(ref Utility.mEvenRings, ref Utility.mOddRings);
-        }
-
-        // Fills the game's board with aRows x aCols unowned squares of one terrain.
-        private static GameBoard NewBoard(int aRows, int aCols, TerType aTerType)
-        {
-            GameBoard gb = Utility.Work.Board;
-            for (int r = 0; r < aRows; r++)
-            {
-                var row = new List<Square>();
-                for (int c = 0; c < aCols; c++)
-                    row.Add(new Square(r, c, aTerType, 0, 0, null, Side.UNKNOWN));
-                gb.Squares.Add(row);
-            }
-            return gb;
+            TestGame.Start();
         }
 
         [Theory]
@@ -46,7 +27,7 @@ namespace OrcConquest.Tests
         [InlineData("objective", false, false, true, TownType.OBJECTIVE)]
         public void RuinsStayADwellingAndAnObjectiveIsNone(string aKind, bool aDwelling, bool aRuins, bool aObjective, TownType aType)
         {
-            GameBoard gb = NewBoard(3, 3, TerType.CLEAR);
+            GameBoard gb = TestGame.PlainBoard(3, 3, TerType.CLEAR);
             Square sq = gb.GetSquare(1, 1);
             if (aKind == "village" || aKind == "ruins")
                 sq.GenerateVillage(Side.OTHER);
@@ -68,7 +49,7 @@ namespace OrcConquest.Tests
         [Fact]
         public void AGeneratedVillageIsNeutralLandUntilItsSideTakesItOver()
         {
-            GameBoard gb = NewBoard(3, 3, TerType.DEEP_WATER);
+            GameBoard gb = TestGame.PlainBoard(3, 3, TerType.DEEP_WATER);
             Square sq = gb.GetSquare(1, 1);
 
             sq.GenerateVillage(Side.OTHER);
@@ -98,7 +79,7 @@ namespace OrcConquest.Tests
         [Fact]
         public void AVillageSiteIsLandRichEnoughInFoodIndustryAndTradeWithNoDwellingWithinThreeRings()
         {
-            GameBoard gb = NewBoard(11, 11, TerType.CLEAR);
+            GameBoard gb = TestGame.PlainBoard(11, 11, TerType.CLEAR);
 
             // Clear land alone lacks industry, so the site keeps half its score: (38 food + 19 trade) / 2.
             Assert.Equal(28, TownItem.GetCityDesirabilityScore(5, 5, out int food, out int ind, out int trade, out _));
@@ -139,7 +120,7 @@ namespace OrcConquest.Tests
         [Fact]
         public void ABattlesAttackersAreItsSquaresAfterTheDefendersFirstOne()
         {
-            GameBoard gb = NewBoard(3, 3, TerType.CLEAR);
+            GameBoard gb = TestGame.PlainBoard(3, 3, TerType.CLEAR);
             var battle = new List<Square> { gb.GetSquare(1, 1), gb.GetSquare(0, 1), gb.GetSquare(1, 2) };
 
             Assert.Equal(new List<Square> { gb.GetSquare(0, 1), gb.GetSquare(1, 2) }, Square.GetAttackerSquares(battle));

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using HexPathLib;
 using OrcConquestLib;
 using Xunit;
 using Side = OrcConquestLib.Utility.Side;
@@ -22,19 +21,8 @@ namespace OrcConquest.Tests
 
         public TurnTests()
         {
-            Utility.mAllSettings = new AllSettings();
-            Utility.mAllSettings.mTownSettings.CreateTownTypes();
-            Utility.mAllSettings.mTerrainSettings.CreateTerrainTypes();
-            Utility.Work = new WorkingValues();
-            RingList.LoadRingLists(ref Utility.mEvenRings, ref Utility.mOddRings);
-            mBoard = Utility.Work.Board;
-            for (int r = 0; r < 9; r++)
-            {
-                var row = new List<Square>();
-                for (int c = 0; c < 9; c++)
-                    row.Add(new Square(r, c, TerType.CLEAR, 0, 0, null, Side.UNKNOWN));
-                mBoard.Squares.Add(row);
-            }
+            TestGame.Start();
+            mBoard = TestGame.PlainBoard(9, 9);
             AllianceList alliances = Utility.Work.mAlliances;
             foreach (var (side, allNum, ai) in new[] { (Side.GREEN, 1, PlayerItem.AiType.HUMAN),
                 (Side.BLACK, 2, PlayerItem.AiType.NORMAL), (Side.OTHER, 5, PlayerItem.AiType.STAGNANT) })

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using HexPathLib;
 using OrcConquestLib;
 using Xunit;
 
@@ -11,23 +10,11 @@ namespace OrcConquest.Tests
         private const int Rows = 5;
         private const int Cols = 6;
 
-        static UtilityTests()
-        {
-            // As the main window does before it builds the pathfinder.
-            RingList.LoadRingLists(ref Utility.mEvenRings, ref Utility.mOddRings);
-        }
-
         public UtilityTests()
         {
-            // A plain board of clear squares, as GameBoard.CreateBasePlain lays it under every map,
-            // but without unit lists: units are drawn with WPF, which these tests cannot load.
-            Utility.Work = new WorkingValues();
-            for (int r = 0; r < Rows; r++)
-            {
-                Utility.Work.Board.Squares.Add(new List<Square>());
-                for (int c = 0; c < Cols; c++)
-                    Utility.Work.Board.Squares[r].Add(new Square(r, c, Terrain.TerrainType.CLEAR, 0, 0, null, Utility.Side.UNKNOWN));
-            }
+            // A plain board of clear squares, as GameBoard.CreateBasePlain lays it under every map.
+            TestGame.Start();
+            TestGame.PlainBoard(Rows, Cols);
         }
 
         private static int[] Rc(IEnumerable<Square> aSquares)

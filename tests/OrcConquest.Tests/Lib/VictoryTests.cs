@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HexPathLib;
 using OrcConquestLib;
 using Xunit;
 using Side = OrcConquestLib.Utility.Side;
@@ -18,18 +17,8 @@ namespace OrcConquest.Tests
     {
         public VictoryTests()
         {
-            Utility.mAllSettings = new AllSettings();
-            Utility.mAllSettings.mTownSettings.CreateTownTypes();
-            Utility.mAllSettings.mTerrainSettings.CreateTerrainTypes();
-            Utility.Work = new WorkingValues();
-            RingList.LoadRingLists(ref Utility.mEvenRings, ref Utility.mOddRings);
-            for (int r = 0; r < 9; r++)
-            {
-                var row = new List<Square>();
-                for (int c = 0; c < 9; c++)
-                    row.Add(new Square(r, c, TerType.CLEAR, 0, 0, null, Side.UNKNOWN));
-                Utility.Work.Board.Squares.Add(row);
-            }
+            TestGame.Start();
+            TestGame.PlainBoard(9, 9);
             // Green and black each hold a capital, three villages are neutral and green guards
             // two objectives.
             AllianceList alliances = Utility.Work.mAlliances;
