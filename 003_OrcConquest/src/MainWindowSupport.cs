@@ -482,7 +482,7 @@ namespace OrcConquest
 
                 case "goldenHordeScen":
                     //Orc gets lots of cavalry
-                    Utility.Work.Board.ConvertNeutralsToSide(Utility.Side.WHITE);
+                    Utility.Work.Board.ConvertNeutralsToSide(Utility.Side.PURPLE);
                     PlayerItem hp = Utility.Work.mAlliances.GetHumanPlayer();
                     Utility.Work.Board.PlaceGoldenTroops(hp, 2, SpyItem.UnitType.HVY_CAV);
 
@@ -498,9 +498,9 @@ namespace OrcConquest
                     orc2.MaxUnits = 20;  //from start
                     FulfillTechList(Utility.Side.GREEN, techList);
 
-                    PlayerItem white = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.WHITE);
+                    PlayerItem white = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.PURPLE);
                     white.MaxUnits = 50;  //from start
-                    FulfillTechList(Utility.Side.WHITE, techList);
+                    FulfillTechList(Utility.Side.PURPLE, techList);
                     break;
 
                 case "treasureScen":
@@ -739,6 +739,7 @@ namespace OrcConquest
                 mMap1.GetHexCenterPoint, mMap1.ZoomLevel);
 
             Utility.Work.IsOrcanomics = aIsOrcanomics;
+            Utility.Work.mEvents = new EventList();
             CreateTechDefs(aIsOrcanomics);
             CreatePlayers();
             Utility.Work.Board.CreateBoard(aNumRows, aNumCols, aIsTutorial);

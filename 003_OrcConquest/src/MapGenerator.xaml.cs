@@ -53,7 +53,7 @@ namespace OrcConquest
 
             // Each side key must match the key its scroll and combo handlers pass later, or their
             // changes find no position and are dropped.
-            AddPlayerPosition("green", grndwScroll, grndwAmtLbl, grnAiCb, PlayerItem.AiType.ADAPTIVE);
+            AddPlayerPosition("green", grndwScroll, grndwAmtLbl, grnAiCb, PlayerItem.AiType.HUMAN);
             AddPlayerPosition("black", blkdwScroll, blkdwAmtLbl, blkAiCb, PlayerItem.AiType.NORMAL);
             AddPlayerPosition("white", whtdwScroll, whtdwAmtLbl, whtAiCb, PlayerItem.AiType.NORMAL);
             AddPlayerPosition("purple", purdwScroll, purdwAmtLbl, purAiCb, PlayerItem.AiType.NORMAL);
@@ -133,10 +133,10 @@ namespace OrcConquest
             int selIndex = -1;
             List<PlayerItem.AiType> ais = new List<PlayerItem.AiType>();
 
-            aAiCb.Items.Add(PlayerItem.AiType.ADAPTIVE.ToString());
-            ais.Add(PlayerItem.AiType.ADAPTIVE);
+            aAiCb.Items.Add(PlayerItem.AiType.HUMAN.ToString());
+            ais.Add(PlayerItem.AiType.HUMAN);
 
-            if (aAiType == PlayerItem.AiType.ADAPTIVE)
+            if (aAiType == PlayerItem.AiType.HUMAN)
                 selIndex = aAiCb.Items.Count - 1;
 
             aAiCb.Items.Add(PlayerItem.AiType.NORMAL.ToString());
@@ -145,16 +145,16 @@ namespace OrcConquest
             if (aAiType == PlayerItem.AiType.NORMAL)
                 selIndex = aAiCb.Items.Count - 1;
 
-            aAiCb.Items.Add(PlayerItem.AiType.HUMAN.ToString());
-            ais.Add(PlayerItem.AiType.HUMAN);
+            aAiCb.Items.Add(PlayerItem.AiType.SINGLE.ToString());
+            ais.Add(PlayerItem.AiType.SINGLE);
 
-            if (aAiType == PlayerItem.AiType.HUMAN)
+            if (aAiType == PlayerItem.AiType.SINGLE)
                 selIndex = aAiCb.Items.Count - 1;
 
-            aAiCb.Items.Add(PlayerItem.AiType.OLD.ToString());
-            ais.Add(PlayerItem.AiType.OLD);
+            aAiCb.Items.Add(PlayerItem.AiType.HOSTILE.ToString());
+            ais.Add(PlayerItem.AiType.HOSTILE);
 
-            if (aAiType == PlayerItem.AiType.OLD)
+            if (aAiType == PlayerItem.AiType.HOSTILE)
                 selIndex = aAiCb.Items.Count - 1;
 
             aAiCb.Items.Add(PlayerItem.AiType.NONE.ToString());

@@ -21,9 +21,7 @@ namespace OrcConquestLib
       NORMAL,                   // computer: moves all free units
       SINGLE,                   // computer: moves a single unit a turn
       STAGNANT,                 // builds nothing (the neutral side)
-      HOSTILE,
-      ADAPTIVE,
-      OLD
+      HOSTILE
     };
 
     private Utility.Side mSide;
