@@ -510,7 +510,14 @@ namespace OrcConquest
         // --------------------------------------------------------------------------------
         public int ZoomLevelToPixSize()
         {
-            return Utility.ZoomLevelToPixSize(Utility.ZoomImageCpx.ZoomLevel);
+            switch (Utility.ZoomImageCpx.ZoomLevel)
+            {
+                case 1: return RectCanvas.PixSize25;
+                case 2: return RectCanvas.PixSize50;
+                case 3: return RectCanvas.PixSize100;
+                default: return RectCanvas.PixSize200;
+            }
+
         }
         #endregion
 
@@ -1337,6 +1344,8 @@ namespace OrcConquest
                 // science.
                 ti = new TechnologyItem(td.TechTypeValue, 0, player.ScienceAmt);
                 player.TechList.AddItem(ti);
+                // AddItem stores a copy, so ti is pointed at the stored entry.
+                ti = player.TechList.GetTechType(td.TechTypeValue);
             }
             else
             {

@@ -1684,8 +1684,9 @@ namespace OrcConquest
                 return false;
             }
 
-            if (!(wa.OtherArg3 is Square startSq) || !(wa.OtherArg4 
-                is List<SpyItem> unitL))
+            // A side that has lost its capital still gives orders, with no start square.
+            Square startSq = wa.OtherArg3 as Square;
+            if (!(wa.OtherArg4 is List<SpyItem> unitL))
             {
                 logger.Error("CompDoOrders: failed to get args");
                 return false;

@@ -85,7 +85,7 @@ namespace OrcConquest
             int titleFontSize = 20;  // adjust these values as needed
             int descFontSize = 16;
 
-            List<SpyItem> actives = mBi.GetUnits(BattleItem.RequestType.ALL);
+            List<SpyItem> actives = mBi.GetUnits(BattleItem.RequestType.ATTACKER);
             List<SpyItem> defenders = mBi.GetUnits(BattleItem.RequestType.DEFENDER);
             List<SpyItem> shockTroops = mBi.GetUnits(BattleItem.RequestType.FIRST_ATTACKER);
 
