@@ -799,11 +799,12 @@ namespace OrcConquest
         }
 
         /// <summary>
-        /// The turn is reset to 1 and the zoom to 4. The view is then re-anchored and centred on
-        /// the human capital when one exists.
+        /// The earlier game's selection is cleared, the turn is reset to 1 and the zoom to 4. The
+        /// view is then re-anchored and centred on the human capital when one exists.
         /// </summary>
         private void StartGameCommon(bool aIsOrcanomics)
         {
+            mMasterController.IndividuallyUnselectUnits();
             UpdateHelpLines();
             Utility.Work.mTurn = 1;
             mMap1.ZoomLevel = 4;
@@ -2299,9 +2300,9 @@ namespace OrcConquest
         }
 
         /// <summary>
-        /// After reading the save, the view is rebuilt in the same order as a new game. Units are
-        /// rebound to the canvas, influence is recomputed, and only then is the board redrawn. The
-        /// current side is set to the human.
+        /// After reading the save, the earlier game's selection is cleared and the view is rebuilt
+        /// in the same order as a new game. Units are rebound to the canvas, influence is
+        /// recomputed, and only then is the board redrawn. The current side is set to the human.
         /// </summary>
         private void LoadGameAction(object arg1)
         {
@@ -2320,6 +2321,7 @@ namespace OrcConquest
                 return;
             }
 
+            mMasterController.IndividuallyUnselectUnits();
             cover.Visibility = Visibility.Hidden;
             turnValue.Content = Utility.Work.mTurn;
             ZoomLabelVisible(true);

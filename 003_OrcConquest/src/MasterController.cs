@@ -229,8 +229,9 @@ namespace OrcConquest
         }
 
         /// <summary>
-        /// Offers the facilities a worker can build on aSq and builds the one chosen. False when the
-        /// list was closed without a choice.
+        /// Offers the facilities a worker can build on aSq and builds the one chosen, paying its
+        /// cost in trade; a Bread Factory or Sawmill needs its tech complete. False when nothing
+        /// was built: the list was closed without a choice, or the player was told why not.
         /// </summary>
         private bool BuildFacility(Square aSq, Utility.Side aSide)
         {
@@ -240,8 +241,25 @@ namespace OrcConquest
             {
                 return false;
             }
+            PlayerItem player = Utility.Work.mAlliances.GetPlayerFromSide(aSide);
+            int cost = OrcanomicUnitItem.GetUnitCost(choice.SubTypeValue);
+            TechDefItem.TechType tech = (choice.SubTypeValue == OrcanomicUnitItem.UnitSubType.FAC_BREAD)
+                ? TechDefItem.TechType.FACTORY_BREAD
+                : (choice.SubTypeValue == OrcanomicUnitItem.UnitSubType.FAC_LUMBER)
+                    ? TechDefItem.TechType.FACTORY_LUMBER : TechDefItem.TechType.INVALID;
+            string why = !player.IsTechComplete(tech, Utility.Work.TechDefs)
+                ? "Research \"" + Utility.Work.TechDefs.GetTechType(tech).DescValue + "\" first."
+                : (player.TradeAmt < cost) ? "Not enough money to build that." : null;
+            if (why != null)
+            {
+                Utility.SoundManager.StartSound("Beep");
+                ResultBox.ShowError(why);
+                return false;
+            }
+            player.TradeAmt -= cost;
             string name = "ounit_" + Utility.Work.GetNextId().ToString();
             Utility.Work.Board.AddOrcanomicToLocation(aSq.Row, aSq.Col, name, name, aSide, choice.SubTypeValue);
+            EstimateProdUpdateLabels();
             return true;
         }
 

@@ -42,8 +42,10 @@ namespace OrcConquestLib
         /// Recomputes the offsets for the current anchor, e.g. after a scroll or a zoom change.
         /// aGetHexCenter is the board's screen centre of a hex, which already includes the pixel
         /// offsets, so they are zeroed before it is asked. The anchor hex's centre then lands at
-        /// half a hex from the control's top-left corner. The control size and zoom level are not
-        /// needed: the hex size and the centre function already reflect the current zoom.
+        /// half a hex from the control's top-left corner. The board's rows slant right, so the
+        /// lower rows show columns left of the anchor: ColumnOffset is the leftmost column with a
+        /// hex centre inside the control. The zoom level is not needed: the hex size and the
+        /// centre function already reflect the current zoom.
         /// </summary>
         public void LoadOffsets(double aControlWidth, double aControlHeight,
             double aHexWidth, double aHexHeight, Func<int, int, System.Windows.Point> aGetHexCenter, int aZoomLevel)
@@ -55,6 +57,22 @@ namespace OrcConquestLib
             System.Windows.Point center = aGetHexCenter(CurRow, CurColumn);
             PixelXOffset = (int)(aHexWidth / 2.0 - center.X);
             PixelYOffset = (int)(aHexHeight / 2.0 - center.Y);
+
+            // A column's hexes run down and right, so its first one right of the left edge is its
+            // highest; the column is in view when that one is above the control's bottom.
+            while (true)
+            {
+                int row = CurRow;
+                while (aGetHexCenter(row, ColumnOffset - 1).X < 0)
+                {
+                    row++;
+                }
+                if (aGetHexCenter(row, ColumnOffset - 1).Y >= aControlHeight)
+                {
+                    break;
+                }
+                ColumnOffset--;
+            }
         }
     }
 }
