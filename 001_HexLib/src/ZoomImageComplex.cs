@@ -55,6 +55,10 @@ namespace HexLib
 
         public ZoomImageComplex(ZoomImageComplex aItem)
         {
+            HexZooms = aItem.HexZooms;
+            mZoomLevel = aItem.mZoomLevel;
+            mHexWidth = aItem.mHexWidth;
+            mHexHeight = aItem.mHexHeight;
             Set(aItem);
         }
 
@@ -114,8 +118,7 @@ namespace HexLib
         }
 
         /// <summary>
-        /// Copies each list, but HexZooms is not copied, so the copy-constructor result keeps a
-        /// null HexZooms.
+        /// Copies each list, but HexZooms is not copied; the copy constructor takes HexZooms itself.
         /// </summary>
         public void Set(ZoomImageComplex aFrom)
         {
