@@ -302,6 +302,7 @@ namespace OrcConquest
             // The selected index has to be read before RemoveAt, because removing the item changes
             // the ListBox selection.
             BuildQueue.RemoveAt(selectedIdx);
+            BuildQueueCommand.CalculateTurnsLeft(BuildQueue.ToList(), mSquare.Town.IndSaved, mSquare.Town.GetIndProduction());
             // Keeps the same position, which now holds the next item. If the last item was
             // removed, this falls back to the new last item, or -1 when the queue is empty.
             queueLb.SelectedIndex = GetNewSelectedIndex(selectedIdx);
