@@ -240,7 +240,7 @@ namespace OrcConquest
 			this.SelType = Utility.SelectionType.Square;
 			// The totals row carries Row and Col of -1, so choosing it changes only the selection
 			// state and opens nothing.
-			if (addie.Row < 0 || addie.Col < 0)
+			if (addie == null || addie.Row < 0 || addie.Col < 0)
 			{
 				return;
 			}
