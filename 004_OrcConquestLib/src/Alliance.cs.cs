@@ -108,6 +108,8 @@ namespace OrcConquestLib
             mAllNum = from.mAllNum;
             mKills = from.mKills;
             mScore = from.mScore;
+            mDisplayName = from.mDisplayName;
+            mDwellingsOwned = from.mDwellingsOwned;
             if (from.mPlList != null)
             {
                 mPlList = new PlayerList(from.mPlList);
