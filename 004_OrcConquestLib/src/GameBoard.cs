@@ -85,17 +85,17 @@ namespace OrcConquestLib
             FillStartingDwelling(aMapData.BaseTerrain, sq, side, pp.Ai, false);
             // Objectives are placed in board column 0, near the quadrant's row bounds.
             Square sqQ = GetElgibleEdgeSquare(bq.FromQuadRow + 1, 0);
-            sqQ.GenerateObjective(side);
+            sqQ?.GenerateObjective(side);
             sqQ = GetElgibleEdgeSquare(bq.ToQuadRow, 0);
-            sqQ.GenerateObjective(side);
+            sqQ?.GenerateObjective(side);
 
             bq = bqL.GetQuadrant(new System.Drawing.Point(0, 2));
             sq = GenerateQuadrantVillage(bq, 1);
             FillStartingDwelling(aMapData.BaseTerrain, sq, side, pp.Ai, false);
             sqQ = GetElgibleEdgeSquare(bq.FromQuadRow, 0);
-            sqQ.GenerateObjective(Side.WHITE);
+            sqQ?.GenerateObjective(Side.WHITE);
             sqQ = GetElgibleEdgeSquare(bq.ToQuadRow - 1, 0);
-            sqQ.GenerateObjective(Side.WHITE);
+            sqQ?.GenerateObjective(Side.WHITE);
 
             pp = aMapData.PlayerPosL.Find(x => x.Key == "green");
             Utility.Side curSide = Utility.mAllSettings.GetSideValueFromPlayerKey(pp.Key);
@@ -126,7 +126,7 @@ namespace OrcConquestLib
         {
             int i;
             Square s = GetSquare(aRow, aCol);
-            if (!s.IsWater() && s.Town == null)
+            if (s != null && !s.IsWater() && s.Town == null)
             {
                 return s;
             }
@@ -136,12 +136,12 @@ namespace OrcConquestLib
             for (i = 1; i < 4; i++)
             {
                 s = GetSquare(aRow - i, aCol);
-                if (!s.IsWater() && s.Town == null)
+                if (s != null && !s.IsWater() && s.Town == null)
                 {
                     return s;
                 }
                 s = GetSquare(aRow + i, aCol);
-                if (!s.IsWater() && s.Town == null)
+                if (s != null && !s.IsWater() && s.Town == null)
                 {
                     return s;
                 }
@@ -424,6 +424,7 @@ namespace OrcConquestLib
             if (dwellingL == null || dwellingL.Count < aNumDwellings)
             {
                 ResultBox.ShowError("Quadrant has not enough dwellings");
+                dwellingL = dwellingL ?? new List<Square>();
                 aNumDwellings = dwellingL.Count;
             }
 
@@ -695,10 +696,10 @@ namespace OrcConquestLib
                 MakeCapital("Mixed", sqL[midRow], Side.PURPLE);
                 MakeCapital("Mixed", sqL[midCol], Side.WHITE);
 
-                // The neutral garrison goes in site 3, or in site 6 if 3 already holds units, for
-                // example because it became a capital.
+                // The neutral garrison goes in site 3, or in site 6 if 3 already holds units or
+                // became a capital.
                 Square sqV = sqL[3];
-                if (sqV.Spies.GetCount() > 0)
+                if (sqV.Spies.GetCount() > 0 || midRow == 3 || midCol == 3 || sqL.Count - 1 == 3)
                 {
                     sqV = sqL[6];
                 }
@@ -2545,6 +2546,13 @@ namespace OrcConquestLib
                 // subtype from there, and the stores follow it.
                 storeL.Insert(0, new OrcaUnitLoc(oui, ul.Row, ul.Column));
                 string errmsg;
+                OrcanomicUnitItem outUnit = GetOutputUnit(oui.SubTypeValue, oui.Outputs, storeSq, facSq);
+                if (outUnit == null)
+                {
+                    oui.ProducedThisTurn = true;
+                    oui.SetFullAndErrmsg("No output lot");
+                    continue;
+                }
                 // This is a dry run first, then the real consume. Nothing is taken from storage
                 // unless every need can be met.
                 if (CheckConsumeFacNeeds(storeL, false, out errmsg))
@@ -2554,13 +2562,6 @@ namespace OrcConquestLib
                 else
                 {
                     oui.SetFullAndErrmsg("Cannot produce! " + errmsg, errmsg);
-                    continue;
-                }
-                OrcanomicUnitItem outUnit = GetOutputUnit(oui.SubTypeValue, oui.Outputs, storeSq, facSq);
-                if (outUnit == null)
-                {
-                    oui.ProducedThisTurn = true;
-                    oui.SetFullAndErrmsg("No output lot");
                     continue;
                 }
                 SubTypeDetails ostd = Utility.mSubL.Find(x => x.SType == oui.SubTypeValue);
