@@ -170,7 +170,7 @@ namespace OrcConquestLib
             // The arrows are rebuilt after Set, because Set carries over the source's rectangles,
             // and those are still parented to the source's grid.
             this.IoRectangles = CreateIoArrowList(aRow, aCol, aZoomLevel, this.IdValue);
-            Grid gr = CreateOrcaStatGrid(aItem, SpyItem.StatContents.BASIC, aZoomLevel, aCanvas);
+            Grid gr = CreateOrcaStatGrid(this, SpyItem.StatContents.BASIC, aZoomLevel, aCanvas);
             this.DoAttack = aItem.DoAttack;
 
             string arrowAnim;
