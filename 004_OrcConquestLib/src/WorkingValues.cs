@@ -176,10 +176,10 @@ namespace OrcConquestLib
         {
             try
             {
-                // A bare file name gives an empty directory, and Directory.Exists is false for
-                // that, so CreateDirectory throws and the write reports false.
+                // A bare file name gives an empty directory, which is the current one and needs
+                // no creating.
                 string directoryFromPath = Path.GetDirectoryName(fileName);
-                if (!Directory.Exists(directoryFromPath))
+                if (!string.IsNullOrEmpty(directoryFromPath) && !Directory.Exists(directoryFromPath))
                 {
                     Directory.CreateDirectory(directoryFromPath);
                 }
