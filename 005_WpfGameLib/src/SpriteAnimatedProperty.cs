@@ -58,7 +58,7 @@ namespace WpfGameLib
                                   // HoldEnd  Remains alive at value becoming base value when done.
          };
 
-         // Hooked once here, so each completion calls End and then the ending action.
+         // Hooked once here, so each completion ends the run and then calls the ending action.
          this.mAnimation.Completed += this.SequenceImageCompleted;
          // A negative count means repeat forever; zero or above repeats that many times, e.g. 2
          // plays the run twice.
@@ -113,7 +113,17 @@ namespace WpfGameLib
 
       void SequenceImageCompleted(object sender, EventArgs e)
       {
-         this.End();
+         if (this.mAnimation.FillBehavior == FillBehavior.HoldEnd)
+         {
+            if (Active == AnimStates.ACTIVE)
+            {
+               this.Active = AnimStates.INACTIVE;
+            }
+         }
+         else
+         {
+            this.End();
+         }
          mSeqEndAction?.Invoke(mSeqEndArg);
       }
 
