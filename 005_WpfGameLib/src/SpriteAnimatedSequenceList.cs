@@ -21,6 +21,7 @@ namespace WpfGameLib
 
       private object mSeqEndArg;
       private Action<object> mSeqEndAction;
+      private bool mSeqEnded;
 
       public SpriteAnimatedSequenceList()
       {
@@ -38,6 +39,7 @@ namespace WpfGameLib
       {
          this.mSeqEndAction = aSeqEndAction;
          this.mSeqEndArg = aEndArg;
+         this.mSeqEnded = false;
       }
 
       public void AddToItems(SpriteAnimatedSequenceImage aSasi, SpriteAnimatedProperty.AnimStates aActive)
@@ -58,6 +60,7 @@ namespace WpfGameLib
       public void Clear()
       {
          this.Items.Clear();
+         this.mSeqEnded = false;
       }
 
       public void ActionOnEnding(object aCaller)
@@ -67,9 +70,10 @@ namespace WpfGameLib
          logger.Debug("SasL.ActionOnEnding: caller='" +
             (nextName == null ? "null" : nextName) + "', activeCount=" + activeCount);
 
-         // This can run more than once, each time a sprite ends with none still active.
-         if (activeCount < 1)
+         // This runs once, the first time a sprite ends with none still active.
+         if (activeCount < 1 && !this.mSeqEnded)
          {
+            this.mSeqEnded = true;
             this.mSeqEndAction?.Invoke(mSeqEndArg);
          }
       }
