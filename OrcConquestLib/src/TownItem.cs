@@ -424,9 +424,8 @@ namespace OrcConquestLib
             Side? alSide = Work.mAlliances.GetHumanSide();
             int foodScore, indScore, tradeScore, scienceScore;
             GetDesirabilityScore(out foodScore, out indScore, out tradeScore, out scienceScore);
-            // Population changes here under Orcanomics, or for OTHER and UNKNOWN owners, but never
-            // for the human side in those cases. Without Orcanomics, other computer sides do not
-            // grow here.
+            // Population changes here for the human side always, and for the other sides only
+            // without Orcanomics and when the owner is neither OTHER nor UNKNOWN.
             if (!((Work.IsOrcanomics || Owner == Side.OTHER || Owner == Side.UNKNOWN) && Owner != alSide))
             {
                 DoPopGrowthDrop(foodScore, aPl, Work.TechDefs);
