@@ -222,9 +222,6 @@ namespace OrcConquest
 		/// <param name="y"></param>
 		public void GetScreenXY(int aRow, int aCol, out int x, out int y)
 		{
-			_ = UpperLeftPosition.RowOffset;
-			_ = UpperLeftPosition.ColumnOffset;
-
 			Utility.ZoomImageCpx.CalcXyCenter(aRow, aCol, out var xloc, out var yloc);
 			// The zoom helper gives the hex centre; only the upper-left pixel offset is added to
 			// get a screen position.
