@@ -139,19 +139,19 @@ namespace HexLib
         /// </summary>
         public static void CalcXyCenter(int row, int col, double aHexWidth, double aHexHeight, int aStartBorderX, int aStartBorderY, out double x, out double y)
         {
-            double d1x = aHexWidth * 0.37;
-            double d1y = aHexWidth * 1.082;
+            double d1y = aHexWidth * 0.37;
+            double d1x = aHexWidth * 1.082;
             double d2x = aHexWidth * 1.51;
             double d2y = aHexHeight * 1.3;
 
-            // Odd columns shift down by d1x; with width 40 that is 14.8.
-            double odd_even_adj = (col % 2 == 0) ? 0.0 : d1x;
+            // Odd columns shift down by d1y; with width 40 that is 14.8.
+            double odd_even_adj = (col % 2 == 0) ? 0.0 : d1y;
             // Integer division: col 3 gives 1, so the pull-back grows every two columns. Negative
             // columns truncate toward zero here, unlike the Utility version.
             double col_y_adj = -((col / 2) * aHexHeight * 0.44) + odd_even_adj;
             double col_x_adj = -((col / 2) * aHexWidth * 1.087);
 
-            x = col * d2x + col_x_adj + row * d1y + aStartBorderX;
+            x = col * d2x + col_x_adj + row * d1x + aStartBorderX;
             y = row * d2y + col_y_adj + aStartBorderY;
 
             //? Adjust x and y to be the centers.

@@ -40,8 +40,8 @@ namespace HexLib
         /// </summary>
         public static void CalcXyCenter(int row, int col, double aHexWidth, double aHexHeight, int aStartBorderX, int aStartBorderY, out double x, out double y)
         {
-            double d1x = aHexWidth * 0.37;
-            double d1y = aHexWidth * 1.082;
+            double d1y = aHexWidth * 0.37;
+            double d1x = aHexWidth * 1.082;
             double d2x = aHexWidth * 1.51;
             double d2y = aHexHeight * 1.3;
 
@@ -52,11 +52,11 @@ namespace HexLib
             // as odd.
             int remainder = Math.Abs(col % 2);  // Get absolute remainder
 
-            double odd_even_adj = (remainder == 0) ? 0.0 : d1x;
+            double odd_even_adj = (remainder == 0) ? 0.0 : d1y;
             double col_y_adj = -((col_division_part) * aHexHeight * 0.44) + odd_even_adj;
             double col_x_adj = -((col_division_part) * aHexWidth * 1.087);
 
-            x = col * d2x + col_x_adj + row * d1y + aStartBorderX;
+            x = col * d2x + col_x_adj + row * d1x + aStartBorderX;
             y = row * d2y + col_y_adj + aStartBorderY;
 
             //? Adjust x and y to be the centers.

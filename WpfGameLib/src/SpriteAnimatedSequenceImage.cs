@@ -103,11 +103,11 @@ namespace WpfGameLib
       /// The shape kept here is a template; AddShapeToCanvas places a tagged copy of it, not this
       /// instance.
       /// </summary>
-      public SpriteAnimatedSequenceImage(Shape aLine)
+      public SpriteAnimatedSequenceImage(Shape aShape)
       {
          this.mLabel = null;
-         this.mShape = aLine;
-         this.Name = aLine.Name;
+         this.mShape = aShape;
+         this.Name = aShape.Name;
          this.TaggedName = null;
          this.Active = SpriteAnimatedProperty.AnimStates.ACTIVE;
          this.mStarBitmapImg = null;
@@ -146,10 +146,10 @@ namespace WpfGameLib
 
       public void ActionOnEnding(object aCaller)
       {
-         string nextName = aCaller as string;
+         string callerName = aCaller as string;
          int activeCount = this.GetActiveCount();
          logger.Debug("Sasi.ActionOnEnding: caller='" +
-            (nextName == null ? "null" : nextName) + "', activeCount=" + activeCount);
+            (callerName == null ? "null" : callerName) + "', activeCount=" + activeCount);
 
          // The sprite finishes only when no property animation is still ACTIVE; INFINITE ones are
          // not counted, so they never hold back the end.
@@ -293,10 +293,10 @@ namespace WpfGameLib
       }
 
       /// <summary>
-      /// Reports aEndDie1 after about one second by fading a 1 by 1 rectangle placed far off-screen
+      /// Reports aEndAction after about one second by fading a 1 by 1 rectangle placed far off-screen
       /// at (-5000, -5000).
       /// </summary>
-      public static void AllowDrawComplete(RectCanvas aCanvas, object aEndDieArg, Action<object> aEndDie1)
+      public static void AllowDrawComplete(RectCanvas aCanvas, object aEndArg, Action<object> aEndAction)
       {
          var junkRect = new Rectangle { Height = 1, Width = 1 };
          var junkBeat = new SpriteAnimatedSequenceImage(junkRect);
@@ -308,7 +308,7 @@ namespace WpfGameLib
          Shape jShape = aCanvas.FindShape(junkBeat.TaggedName, true);
          // Set after AddDoubleAnimation so the action is attached to the sprite, while the fade
          // itself still reports through ActionOnEnding.
-         junkBeat.SetEnding(aEndDie1, aEndDieArg);
+         junkBeat.SetEnding(aEndAction, aEndArg);
          junkBeat.BeginDoubleAnimation(jShape);
       }
       public void SetShapeImageSource(BitmapImage aBi)

@@ -65,10 +65,10 @@ namespace WpfGameLib
 
       public void ActionOnEnding(object aCaller)
       {
-         string nextName = aCaller as string;
+         string callerName = aCaller as string;
          int activeCount = this.GetActiveCount();
          logger.Debug("SasL.ActionOnEnding: caller='" +
-            (nextName == null ? "null" : nextName) + "', activeCount=" + activeCount);
+            (callerName == null ? "null" : callerName) + "', activeCount=" + activeCount);
 
          // This runs once, the first time a sprite ends with none still active.
          if (activeCount < 1 && !this.mSeqEnded)
