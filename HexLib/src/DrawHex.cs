@@ -188,8 +188,8 @@ namespace HexLib
             // j trails i so every edge, including last-to-first, is tested once.
             for (i = 0, j = nvert - 1; i < nvert; j = i++)
             {
-                if (((HexPoly.Points[i].Y > pt.Y) != (HexPoly.Points[(Int32)j].Y > pt.Y)) &&
-                    (pt.X < (HexPoly.Points[(Int32)j].X - HexPoly.Points[i].X) * (pt.Y - HexPoly.Points[i].Y) / (HexPoly.Points[(Int32)j].Y - HexPoly.Points[i].Y)
+                if (((HexPoly.Points[i].Y > pt.Y) != (HexPoly.Points[j].Y > pt.Y)) &&
+                    (pt.X < (HexPoly.Points[j].X - HexPoly.Points[i].X) * (pt.Y - HexPoly.Points[i].Y) / (HexPoly.Points[j].Y - HexPoly.Points[i].Y)
                     + HexPoly.Points[i].X))
                     is_inside = !is_inside;
             }

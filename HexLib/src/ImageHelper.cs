@@ -152,8 +152,8 @@ namespace HexLib
         /// </summary>
         public static BitmapImage CopyAndResizeBitmapImage(BitmapImage sourceImage, double width, double height)
         {
-            double scaleX = (double)width / sourceImage.PixelWidth;
-            double scaleY = (double)height / sourceImage.PixelHeight;
+            double scaleX = width / sourceImage.PixelWidth;
+            double scaleY = height / sourceImage.PixelHeight;
 
 
             ScaleTransform scaleTransform = new ScaleTransform(scaleX, scaleY);

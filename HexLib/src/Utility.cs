@@ -23,8 +23,8 @@ namespace HexLib
             nvert = aPoly.Points.Count;
             for (i = 0, j = nvert - 1; i < nvert; j = i++)
             {
-                if (((aPoly.Points[i].Y > pt.Y) != (aPoly.Points[(Int32)j].Y > pt.Y)) &&
-                    (pt.X < (aPoly.Points[(Int32)j].X - aPoly.Points[i].X) * (pt.Y - aPoly.Points[i].Y) / (aPoly.Points[(Int32)j].Y - aPoly.Points[i].Y)
+                if (((aPoly.Points[i].Y > pt.Y) != (aPoly.Points[j].Y > pt.Y)) &&
+                    (pt.X < (aPoly.Points[j].X - aPoly.Points[i].X) * (pt.Y - aPoly.Points[i].Y) / (aPoly.Points[j].Y - aPoly.Points[i].Y)
                     + aPoly.Points[i].X))
 
                     is_inside = !is_inside;

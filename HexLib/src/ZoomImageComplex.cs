@@ -211,12 +211,7 @@ namespace HexLib
             {
                 return null;
             }
-            ZoomImageItem item = zImageList.GetZoomLevel(aLevel);
-            if (item == null)
-            {
-                return null;
-            }
-            return item;
+            return zImageList.GetZoomLevel(aLevel);
         }
 
         public ZoomImageList GetCurrentItem()

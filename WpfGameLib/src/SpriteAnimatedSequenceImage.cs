@@ -302,7 +302,7 @@ namespace WpfGameLib
          var junkBeat = new SpriteAnimatedSequenceImage(junkRect);
          junkBeat.AddDoubleAnimation(1.0, 0.0, new TimeSpan(0, 0, 1), false, 1, Image.OpacityProperty, FillBehavior.Stop);
          string errmsg;
-         bool rr = junkBeat.AddShapeToCanvas(aCanvas, "junk", -5 * 1000, -5 * 1000, null, out errmsg);
+         junkBeat.AddShapeToCanvas(aCanvas, "junk", -5 * 1000, -5 * 1000, null, out errmsg);
 
          // Must run after AddShapeToCanvas, which sets TaggedName to the placed copy's name.
          Shape jShape = aCanvas.FindShape(junkBeat.TaggedName, true);
