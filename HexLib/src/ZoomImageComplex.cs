@@ -13,8 +13,8 @@ namespace HexLib
     {
         public static string CLASS_NAME = typeof(ZoomImageComplex).ToString();
 
-        public const double SlantFactor = 0.5;
-        public const double RotationAngle = 30;
+        public const double SlantFactor = DrawHex.SLANT_FACTOR;
+        public const double RotationAngle = DrawHex.ROTATION_ANGLE_DEG;
 
         public ZoomLevelImageSizeList HexZooms;
 
@@ -32,7 +32,7 @@ namespace HexLib
 
         private int mZoomLevel = 1;
 
-        public int StartBorderX = 50, StartBorderY = 50;
+        public int StartBorderX = DrawHex.START_BORDERX, StartBorderY = DrawHex.START_BORDERY;
 
         public List<ZoomImageList> TheListValue { get { return mTheList; } set { mTheList = value; } }
 
