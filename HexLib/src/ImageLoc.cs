@@ -21,7 +21,7 @@ namespace HexLib
         /// AddToCanvas treats this as an offset from the center it is given, with Width and Height
         /// used to center the element.
         /// </summary>
-        public Point RelPos;       // Pos relative to UL coner of underlying HEX position.
+        public Point RelPos;       // Pos relative to the center of the underlying HEX position.
 
         public Double Height;
         public Double Width;

@@ -77,7 +77,7 @@ namespace WpfGameLib
       }
 
       /// <summary>
-      /// The number of images the sequence plays on; it is 0 before PlayAnimation and again once
+      /// The number of images the sequence plays on; it is 0 until an image is added, and again once
       /// the run has ended or stopped.
       /// </summary>
       public int GetCount()

@@ -559,7 +559,7 @@ namespace WpfGameLib
             return;
          }
 
-         // see if rect with this.Name tag exists in aCanvas
+         // see if rect with this.TaggedName tag exists in aCanvas
          var rect = aCanvas.FindRectangle(this.TaggedName, true);
          if (rect == null)
          {
