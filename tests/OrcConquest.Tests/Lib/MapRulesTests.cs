@@ -1,7 +1,6 @@
 using OrcConquestLib;
 using Xunit;
 using Side = OrcConquestLib.Utility.Side;
-using TerType = OrcConquestLib.Terrain.TerrainType;
 
 namespace OrcConquest.Tests
 {

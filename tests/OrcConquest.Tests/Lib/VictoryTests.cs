@@ -4,7 +4,6 @@ using System.Linq;
 using OrcConquestLib;
 using Xunit;
 using Side = OrcConquestLib.Utility.Side;
-using TerType = OrcConquestLib.Terrain.TerrainType;
 
 namespace OrcConquest.Tests
 {
