@@ -560,8 +560,8 @@ namespace OrcConquestLib
                 str.Close();
                 // An empty file makes FromXML return null. Set(null) then empties mTheList before
                 // throwing, so a false return can leave this list emptied.
-                BattleList fromner = FromXML(temp);
-                Set(fromner);
+                BattleList loaded = FromXML(temp);
+                Set(loaded);
             } catch (Exception ex)
             {
                 logger.Info( "ReadFile: Got exception '" + ex.ToString() + "'" );

@@ -266,8 +266,8 @@ namespace OrcConquestLib
                 str.Close();
                 // An empty file makes FromXML return null. Set(null) then throws before touching a
                 // field, so a false return leaves this object unchanged.
-                FigureItem fromner = FromXML(temp);
-                Set(fromner);
+                FigureItem loaded = FromXML(temp);
+                Set(loaded);
             } catch (Exception ex)
             {
                 logger.Info( "ReadFile: Got exception '" + ex.ToString() + "'" );

@@ -400,7 +400,7 @@ namespace OrcConquestLib
                 }
                 dwellingL.AddRange(villageL);
             }
-            PlayerItem.AiType aside = aMapData.GetSideAi(curSide);
+            PlayerItem.AiType aiType = aMapData.GetSideAi(curSide);
             // The first dwelling in center-out order becomes the capital (i == 0). The rest get
             // one light infantry each.
             List<Square> orderedSqL = GetFromCenterOut(bq, numDwellings);
@@ -412,7 +412,7 @@ namespace OrcConquestLib
             }
             for (int i = 0; i < numDwellings; i++)
             {
-                SetDwellingToSide(aMapData.BaseTerrain, orderedSqL[i], (i == 0), curSide, aside);
+                SetDwellingToSide(aMapData.BaseTerrain, orderedSqL[i], (i == 0), curSide, aiType);
             }
         }
 
@@ -1308,7 +1308,7 @@ namespace OrcConquestLib
 
                     terCost = sq.GetTerrainCost();
 
-                    bool hasOurDwelling = sq.IsDwelling() && sq.IsAlly(aSide);
+                    bool hasAllyDwelling = sq.IsDwelling() && sq.IsAlly(aSide);
 
                     // This is true only for a square that has units, is owned by some other side,
                     // and is in the same alliance as aSide.
@@ -1320,7 +1320,7 @@ namespace OrcConquestLib
                     // an ally's dwelling). An ally's dwelling is blocked like an enemy stack, and
                     // the ignore rule below never opens it.
                     bool hasEnemyArmy = (sq.Spies.GetCount() > 0
-                        && (sq.Spies[0].SideValue != aSide) || hasOurDwelling);
+                        && (sq.Spies[0].SideValue != aSide) || hasAllyDwelling);
 
                     // SideOnly set to UNKNOWN means the square is open to all. Any other value
                     // reserves the square for that one side.
@@ -1342,7 +1342,7 @@ namespace OrcConquestLib
                     }
 
                     // ignore enemies in way?
-                    if (adjustedEnemyInWayRule && !hasOurDwelling && !isAllied)
+                    if (adjustedEnemyInWayRule && !hasAllyDwelling && !isAllied)
                     {
                         hasEnemyArmy = false;
                     }
@@ -1408,83 +1408,82 @@ namespace OrcConquestLib
             }
         }
 
-        private void CreateMiniTerrain(int aNumRows, int aNumCols, int lkcount, Terrain.TerrainType aTerType, Terrain.TerrainType aAdvTerType)
+        private void CreateMiniTerrain(int aNumRows, int aNumCols, int aCount, Terrain.TerrainType aTerType, Terrain.TerrainType aAdvTerType)
         {
-            for (int i = 0; i < lkcount; i++)
+            for (int i = 0; i < aCount; i++)
             {
-                int x = Utility.rnd.Next(aNumRows);
-                int y = Utility.rnd.Next(aNumCols);
-                // x is a row and y a column, despite the names.
-                CreateTerrainRing(x, y, 0, 100, aTerType, aAdvTerType);
+                int row = Utility.rnd.Next(aNumRows);
+                int col = Utility.rnd.Next(aNumCols);
+                CreateTerrainRing(row, col, 0, 100, aTerType, aAdvTerType);
             }
         }
 
         private void CreateHills(int aCount, int aNumRows, int aNumCols)
         {
-            int i, x, y;
+            int i, row, col;
             for (i = 0; i < aCount; i++)
             {
-                x = Utility.rnd.Next(aNumRows);
-                y = Utility.rnd.Next(aNumCols);
-                CreateHillRings(x, y);
+                row = Utility.rnd.Next(aNumRows);
+                col = Utility.rnd.Next(aNumCols);
+                CreateHillRings(row, col);
 
                 // Ring Hills next to hill
-                CreateHillRings(x + Utility.rnd.Next(1) + 1, y + Utility.rnd.Next(1) + 1);
+                CreateHillRings(row + Utility.rnd.Next(1) + 1, col + Utility.rnd.Next(1) + 1);
             }
 
             // Full Hills
             for (i = 0; i < aCount; i++)
             {
-                x = Utility.rnd.Next(aNumRows);
-                y = Utility.rnd.Next(aNumCols);
-                CreateTerrainRing(x, y, 0, 100, Terrain.TerrainType.HILLS, Terrain.TerrainType.MOUNTAIN);
+                row = Utility.rnd.Next(aNumRows);
+                col = Utility.rnd.Next(aNumCols);
+                CreateTerrainRing(row, col, 0, 100, Terrain.TerrainType.HILLS, Terrain.TerrainType.MOUNTAIN);
             }
         }
 
         private void CreateForests(int aCount, int aNumRows, int aNumCols)
         {
-            int i, x, y;
+            int i, row, col;
             for (i = 0; i < aCount; i++)
             {
-                x = Utility.rnd.Next(aNumRows);
-                y = Utility.rnd.Next(aNumCols);
-                CreateForestRings(x, y);
+                row = Utility.rnd.Next(aNumRows);
+                col = Utility.rnd.Next(aNumCols);
+                CreateForestRings(row, col);
             }
 
             for (i = 0; i < aCount; i++)
             {
-                x = Utility.rnd.Next(aNumRows);
-                y = Utility.rnd.Next(aNumCols);
-                CreateTerrainRing(x, y, 0, 100, Terrain.TerrainType.FOREST, Terrain.TerrainType.FOREST);
+                row = Utility.rnd.Next(aNumRows);
+                col = Utility.rnd.Next(aNumCols);
+                CreateTerrainRing(row, col, 0, 100, Terrain.TerrainType.FOREST, Terrain.TerrainType.FOREST);
             }
         }
 
         private void CreateLakes(int aCount, int aNumRows, int aNumCols)
         {
-            int i, x, y;
+            int i, row, col;
             for (i = 0; i < aCount; i++)
             {
-                x = Utility.rnd.Next(aNumRows);
-                y = Utility.rnd.Next(aNumCols);
-                CreateLakeRings(x, y);
+                row = Utility.rnd.Next(aNumRows);
+                col = Utility.rnd.Next(aNumCols);
+                CreateLakeRings(row, col);
             }
 
             for (i = 0; i < aCount*2; i++)
             {
-                x = Utility.rnd.Next(aNumRows);
-                y = Utility.rnd.Next(aNumCols);
-                CreateTerrainRing(x, y, 0, 100, Terrain.TerrainType.SHALLOW_WATER, Terrain.TerrainType.DEEP_WATER);
+                row = Utility.rnd.Next(aNumRows);
+                col = Utility.rnd.Next(aNumCols);
+                CreateTerrainRing(row, col, 0, 100, Terrain.TerrainType.SHALLOW_WATER, Terrain.TerrainType.DEEP_WATER);
             }
         }
 
         private void CreateDeserts(int aCount, int aNumRows, int aNumCols)
         {
-            int i, x, y;
+            int i, row, col;
             for (i = 0; i < aCount; i++)
             {
-                x = Utility.rnd.Next(aNumRows);
-                y = Utility.rnd.Next(aNumCols);
-                CreateDesertRings(x, y);
+                row = Utility.rnd.Next(aNumRows);
+                col = Utility.rnd.Next(aNumCols);
+                CreateDesertRings(row, col);
             }
         }
 
@@ -2382,20 +2381,20 @@ namespace OrcConquestLib
                 out int curRow, out int curCol
                 )
         {
-            Square storeMostlySq = Utility.GetHexInDirection(aStartRow, aStartCol, aProcStoreDir);
+            Square procStoreSq = Utility.GetHexInDirection(aStartRow, aStartCol, aProcStoreDir);
             curRow = aStartRow;
             curCol = aStartCol;
 
-            if (storeMostlySq == null)
+            if (procStoreSq == null)
             {
                 return;
             }
             Side side = Utility.Work.mAlliances.GetHumanSide() ?? Side.UNKNOWN;
-            storeMostlySq.TerType = aProcStoreTerrain;
-            AddOrcanomicToLocation(storeMostlySq.Row, storeMostlySq.Col, aProcStoreName,
+            procStoreSq.TerType = aProcStoreTerrain;
+            AddOrcanomicToLocation(procStoreSq.Row, procStoreSq.Col, aProcStoreName,
                 aProcStoreName, side, aProcStoreSubType);
 
-            Square factorySq = Utility.GetHexInDirection(storeMostlySq.Row, storeMostlySq.Col, aFactoryDir);
+            Square factorySq = Utility.GetHexInDirection(procStoreSq.Row, procStoreSq.Col, aFactoryDir);
             if (factorySq == null)
             {
                 return;
@@ -2408,21 +2407,21 @@ namespace OrcConquestLib
                 aFactoryName, side, aFacSubType);
             // The unit just added is the last in the stack, so it is read from the end rather than
             // from index 0.
-            OrcanomicUnitItem sotreMostly = storeMostlySq.Spies[storeMostlySq.Spies.GetCount() - 1] as OrcanomicUnitItem;
+            OrcanomicUnitItem procStore = procStoreSq.Spies[procStoreSq.Spies.GetCount() - 1] as OrcanomicUnitItem;
             OrcanomicUnitItem factory = factorySq.Spies[factorySq.Spies.GetCount() - 1] as OrcanomicUnitItem;
-            if (sotreMostly == null || factory == null)
+            if (procStore == null || factory == null)
             { 
                 return;
             }
 
-            sotreMostly.SetInpOut(null, null);
+            procStore.SetInpOut(null, null);
             // The starter stockpile holds the output type of the factory's subtype, aAmt units of
             // it, put in the storage the factory delivers to.
             OrcaTypeCount stockpile = new OrcaTypeCount(Utility.mSubL.Find(x => x.SType == factory.SubTypeValue).OType, aAmt);
-            sotreMostly.Contents.Add(stockpile);
+            procStore.Contents.Add(stockpile);
             // The factory's output is wired to its processed-goods store. It has no inputs until
             // AddFacGenAndStorage adds the generator store.
-            factory.SetInpOut(null, storeMostlySq);
+            factory.SetInpOut(null, procStoreSq);
         }
 
         private void AddGeneratorAndStorage(int aCapRow, int aCapCol, int aStoreDir, int aGeneratorDir,int aAmt, 
@@ -2504,7 +2503,7 @@ namespace OrcConquestLib
             List<Square> townSq;
             // aInit true resets each unit's ProducedThisTurn and error text before the turn's
             // production.
-            InitOcraSquares(out generatorSq, out storeSq, out facSq, out townSq, true);
+            InitOrcaSquares(out generatorSq, out storeSq, out facSq, out townSq, true);
             int i;
             // Three impulses run per turn. A unit produces at most once, since ProducedThisTurn is
             // set on success or when there is no output. A factory whose inputs fail is left
@@ -2675,7 +2674,7 @@ namespace OrcConquestLib
             return null;
         }
 
-        public void InitOcraSquares(out List<OrcaUnitLoc> generatorSq, out List<OrcaUnitLoc> storeSq, 
+        public void InitOrcaSquares(out List<OrcaUnitLoc> generatorSq, out List<OrcaUnitLoc> storeSq, 
             out List<OrcaUnitLoc> facSq, out List<Square> townSq, bool aInit)
         {
             generatorSq = new List<OrcaUnitLoc>();
@@ -2743,7 +2742,7 @@ namespace OrcConquestLib
             List<OrcaUnitLoc> generatorSq, storeSq, facSq;
             List<Square> townSq;
             List<OrcaUnitLoc> changes = new List<OrcaUnitLoc>();
-            Utility.Work.Board.InitOcraSquares(out generatorSq, out storeSq, 
+            Utility.Work.Board.InitOrcaSquares(out generatorSq, out storeSq, 
                 out facSq, out townSq, false);
             foreach (OrcaUnitLoc ul in generatorSq)
             {

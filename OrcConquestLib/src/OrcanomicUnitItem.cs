@@ -195,8 +195,8 @@ namespace OrcConquestLib
             // Low movement means less than a quarter of the maximum move points. For example, 2 of
             // 10 counts as low, and 3 of 10 does not.
             bool attacking = Utility.Work.Board.AttacksThisTurnL.IsUnitIdAttacking(this.IdValue);
-            bool lowHp = (this.MovePoints < 0.25 * this.MaxMovePoints);
-            return GetUnitFormat(this.SideValue, this.UnType, unitSubType, aZoomLevel, attacking, lowHp);
+            bool lowMove = (this.MovePoints < 0.25 * this.MaxMovePoints);
+            return GetUnitFormat(this.SideValue, this.UnType, unitSubType, aZoomLevel, attacking, lowMove);
         }
         public static string GetUnitFormat(Utility.Side aSide, UnitType aUnType, UnitSubType aSubType, int aZoomLevel, bool aIsAttacking, bool aHasLittleMove)
         {
@@ -416,8 +416,8 @@ namespace OrcConquestLib
 
             Grid gr = OrcanomicUnitItem.CreateOrcaStatGrid(this, aStatContents, aZoomLevel, null);
 
-            string sfld = "orca_" + this.IdValue.ToString();
-            Rectangle newRect = RectCanvas.CreateImageRectangle(gr, sfld, sfld);
+            string rectName = "orca_" + this.IdValue.ToString();
+            Rectangle newRect = RectCanvas.CreateImageRectangle(gr, rectName, rectName);
 
             ImageRect = new SpriteAnimatedSequenceImage(newRect);
 
@@ -726,8 +726,8 @@ namespace OrcConquestLib
 
             Grid gr = OrcanomicUnitItem.CreateOrcaStatGrid(this, aStat, aZoomLevel, null);
 
-            string sfld = "orc2_" + this.IdValue.ToString();
-            Rectangle newRect = RectCanvas.CreateImageRectangle(gr, sfld, sfld);
+            string rectName = "orc2_" + this.IdValue.ToString();
+            Rectangle newRect = RectCanvas.CreateImageRectangle(gr, rectName, rectName);
 
             ImageRect = new SpriteAnimatedSequenceImage(newRect);
         }
@@ -803,26 +803,26 @@ namespace OrcConquestLib
             }
         }
 
-        private static void PlaceArrow(Rectangle unitRect, Grid gr, int aNumCols, int aNumRows, RectCanvas aGc)
+        private static void PlaceArrow(Rectangle arrowRect, Grid gr, int aNumCols, int aNumRows, RectCanvas aGc)
         {                      
-            unitRect.HorizontalAlignment = HorizontalAlignment.Left;
+            arrowRect.HorizontalAlignment = HorizontalAlignment.Left;
             // The arrows can be reused when a unit's grid is rebuilt, so the first Add may fail.
             try
             {
-                gr.Children.Add(unitRect);
+                gr.Children.Add(arrowRect);
             }
             catch (Exception)
             {
-                (unitRect.Parent as Grid).Children.Remove(unitRect);
-                gr.Children.Add(unitRect);
+                (arrowRect.Parent as Grid).Children.Remove(arrowRect);
+                gr.Children.Add(arrowRect);
             }
 
             // Each arrow spans the whole grid from row 0 and column 0, and it is left-aligned, so
             // it lies over the unit image rather than in one cell.
-            Grid.SetRow(unitRect, 0);
-            Grid.SetRowSpan(unitRect, aNumRows);
-            Grid.SetColumn(unitRect, 0);
-            Grid.SetColumnSpan(unitRect, aNumCols);                      
+            Grid.SetRow(arrowRect, 0);
+            Grid.SetRowSpan(arrowRect, aNumRows);
+            Grid.SetColumn(arrowRect, 0);
+            Grid.SetColumnSpan(arrowRect, aNumCols);                      
         }
 
         /// <summary>

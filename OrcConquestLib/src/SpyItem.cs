@@ -19,7 +19,6 @@ using Brushes = System.Windows.Media.Brushes;
 using Color = System.Drawing.Color;
 using ColumnDefinition = System.Windows.Controls.ColumnDefinition;
 using FontFamily = System.Windows.Media.FontFamily;
-using Image = System.Windows.Shapes.Rectangle;
 using Path = System.IO.Path;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
@@ -665,9 +664,9 @@ namespace OrcConquestLib
     public static List<SpyItem> GetAllSpies(List<Square> aLocations)
     {
       List<SpyItem> result = new List<SpyItem>();
-      foreach (Square hnt in aLocations)
+      foreach (Square sq in aLocations)
       {
-        result.AddRange(hnt.Spies.TheListValue);
+        result.AddRange(sq.Spies.TheListValue);
       }
       return result;
     }
@@ -932,7 +931,7 @@ namespace OrcConquestLib
       int newExp = GetIdentExperience();
       BitmapImage bkSprite = GetSpyImage(figName, aZoomLevel, newSide);
 
-      Image bkRect;
+      Rectangle bkRect;
       Grid statGrid = CreateSpyStatGrid(this, false, aStatContents, aZoomLevel);
       string imageName = "spy_" + mId.ToString();
       bkRect = RectCanvas.CreateImageRectangle(statGrid, imageName, imageName);
@@ -948,7 +947,7 @@ namespace OrcConquestLib
       if (zoomImage == null)
         return null;
 
-      Image bkSprite;
+      Rectangle bkSprite;
       // Zoom levels below 4 scale the image to 60%. Example: 100 px becomes 60 px.
       if (aZoomLevel < 4)
         bkSprite = zoomImage.ImageValue.CopyResizeRectangle((int)(zoomImage.ImageValue.Width * 0.6), (int)(zoomImage.ImageValue.Height * 0.6), mName + "_" + aId.ToString());
@@ -1057,16 +1056,16 @@ namespace OrcConquestLib
       return (MovePoints == MaxMovePoints);
     }
 
-    public static Grid CreateSpyStatGrid(SpyItem aSi, Image aSpyImageRect, StatContents aStatContents, int aZoomLevel)
+    public static Grid CreateSpyStatGrid(SpyItem aSi, Rectangle aSpyImageRect, StatContents aStatContents, int aZoomLevel)
     {
-      int zoomLevel = Utility.ZoomLevelToPixSize(aZoomLevel);
+      int pixSize = Utility.ZoomLevelToPixSize(aZoomLevel);
 
       int spyStatHeight;
       int spyStatWidth;
       int spyStartCol;
       int spyColumnSpan;
 
-      Image spyImageRect = aSpyImageRect;
+      Rectangle spyImageRect = aSpyImageRect;
       Grid result = new Grid();
       CreateStatRowsColumns(result, aStatContents, (int)spyImageRect.Height, (int)spyImageRect.Width, out spyStatHeight, out spyStatWidth, out spyStartCol, out spyColumnSpan);
 
@@ -1106,7 +1105,7 @@ namespace OrcConquestLib
       if (expLevel != 1)
       {
         if (aStatContents >= StatContents.MODERATE)
-          AddExpLevelIcon(result, zoomLevel, expLevel, 2, spyStartCol, aZoomLevel, 9, 1);
+          AddExpLevelIcon(result, pixSize, expLevel, 2, spyStartCol, aZoomLevel, 9, 1);
       }
 
       // Attack letter
@@ -1126,7 +1125,7 @@ namespace OrcConquestLib
 
     public static Grid CreateSpyStatGrid(SpyItem aSi, bool aIsTargeted, StatContents aStatContents, int aZoomLevel)
     {
-      int zoomLevel = Utility.ZoomLevelToPixSize(aZoomLevel);
+      int pixSize = Utility.ZoomLevelToPixSize(aZoomLevel);
 
       int spyStatHeight;
       int spyStatWidth;
@@ -1135,7 +1134,7 @@ namespace OrcConquestLib
 
       // CreateSpyImage returns null when no image exists for the figure at the current zoom.
       // Reading Height below then throws.
-      Image spyImageRect = aSi.CreateSpyImage();
+      Rectangle spyImageRect = aSi.CreateSpyImage();
 
       Grid result = new Grid();
       CreateStatRowsColumns(result, aStatContents, (int)spyImageRect.Height, (int)spyImageRect.Width, out spyStatHeight, out spyStatWidth, out spyStartCol, out spyColumnSpan);
@@ -1159,7 +1158,7 @@ namespace OrcConquestLib
       if (expLevel != 1)
       {
         if (aStatContents >= StatContents.MODERATE)
-          AddExpLevelIcon(result, zoomLevel, expLevel, 2, spyStartCol, aZoomLevel, 9, 1);
+          AddExpLevelIcon(result, pixSize, expLevel, 2, spyStartCol, aZoomLevel, 9, 1);
       }
       // Attack letter
       // Attack: An up arrow that is used in battle marks the letter that indicates the troop attacking first in the round. 
@@ -1179,7 +1178,7 @@ namespace OrcConquestLib
       return Utility.Work.Board.GetSquareWithUnitId(mId);
     }
 
-    public Image CreateSpyImage()
+    public Rectangle CreateSpyImage()
     {
       string updName = Utility.SpaceToUnderscore(NameValue);
       string figName = GetIdentFigure();
@@ -1189,20 +1188,20 @@ namespace OrcConquestLib
       // A fresh id from GetNextId gives every copy of the image a distinct name, even for the same
       // unit.
       int unitId = Utility.Work.GetNextId();
-      Image bkSprite = itm.ImageValue.CopyRectangle(updName + "_" + unitId.ToString());
+      Rectangle bkSprite = itm.ImageValue.CopyRectangle(updName + "_" + unitId.ToString());
       return bkSprite;
     }
 
     public static void AddAttackIcon(Grid gr, int aZoomLevel, int aUnitId, int aRow, int aCol)
     {
-      int zoomLevel = Utility.ZoomLevelToPixSize(aZoomLevel);
+      int pixSize = Utility.ZoomLevelToPixSize(aZoomLevel);
       Rectangle iconRect = null;
       string newUri = null;
       string iconName = null;
       string fontPx;
       // The pixel size 25 selects the small burst image with an 8 pt letter. Every other size uses
       // the full image with 16 pt.
-      if (zoomLevel == 25)
+      if (pixSize == 25)
       {
         newUri = "pack://application:,,,/images/misc/burst1_25.png";
         iconName = "burst1";
@@ -1236,8 +1235,7 @@ namespace OrcConquestLib
     public static void AddSelectionIcon(Grid gr, int aSpyStatWidth, int aSpyStatHeight, int aZoomLevel, int aNumCols, int aNumRows, int aId)
     {
       ZoomImageComplex iconZoomImages = Utility.ZoomImageCpx;
-      ZoomImageItem selBox = null;
-      selBox = iconZoomImages.GetZoomImage("selectbox", aZoomLevel);
+      ZoomImageItem selBox = iconZoomImages.GetZoomImage("selectbox", aZoomLevel);
 
       if (selBox != null)
       {
@@ -1254,13 +1252,12 @@ namespace OrcConquestLib
     private static void AddMoveIcon(Grid gr, int aZoomLevel, string aImageName, int aSpyStatWidth, int aSpyStatHeight, int aColCount, int aRowCount, int aId)
     {
       ZoomImageComplex iconZoomImages = Utility.ZoomImageCpx;
-      ZoomImageItem selBox = null;
-      selBox = iconZoomImages.GetZoomImage(aImageName, aZoomLevel);
+      ZoomImageItem iconImage = iconZoomImages.GetZoomImage(aImageName, aZoomLevel);
 
-      if (selBox != null)
+      if (iconImage != null)
       {
         // The icon is half the grid size and centered. It spans all rows and columns but the last.
-        Rectangle bImage = selBox.ImageValue.CopyResizeRectangle(aSpyStatWidth / 2, aSpyStatHeight / 2, selBox.ImageValue.Name + "_" + aId.ToString());
+        Rectangle bImage = iconImage.ImageValue.CopyResizeRectangle(aSpyStatWidth / 2, aSpyStatHeight / 2, iconImage.ImageValue.Name + "_" + aId.ToString());
         bImage.HorizontalAlignment = HorizontalAlignment.Center;
         bImage.VerticalAlignment = VerticalAlignment.Center;
         gr.Children.Add(bImage);
@@ -1422,32 +1419,32 @@ namespace OrcConquestLib
       // rounds down. Example: span 20, HitPoints 70, MoraleLossPoints 20, MaxHitPoints 100 gives
       // green 50*20/100 = 10, yellow 20*20/100 = 4 and red 6. MaxHitPoints must be non-zero or
       // this throws DivideByZeroException.
-      int greenPixels = (aSi.HitPoints - aSi.MoraleLossPoints) * aSpyColumnSpan / aSi.MaxHitPoints;
-      int yellowPixels = aSi.MoraleLossPoints * aSpyColumnSpan / aSi.MaxHitPoints;
-      int redPixels = aSpyColumnSpan - greenPixels - yellowPixels;
+      int greenCells = (aSi.HitPoints - aSi.MoraleLossPoints) * aSpyColumnSpan / aSi.MaxHitPoints;
+      int yellowCells = aSi.MoraleLossPoints * aSpyColumnSpan / aSi.MaxHitPoints;
+      int redCells = aSpyColumnSpan - greenCells - yellowCells;
       // At full health, cells lost to rounding would show as red. They are given to yellow if any
       // morale is lost, otherwise to green. Example: span 21, HitPoints 100, MoraleLossPoints 7
       // gives green 19, yellow 1 and one leftover cell that goes to yellow.
-      if (aSi.HitPoints == aSi.MaxHitPoints && redPixels > 0)
+      if (aSi.HitPoints == aSi.MaxHitPoints && redCells > 0)
       {
         if (aSi.MoraleLossPoints > 0)
         {
-          yellowPixels += redPixels;
-          redPixels = 0;
+          yellowCells += redCells;
+          redCells = 0;
         }
         else
         {
-          greenPixels += redPixels;
-          redPixels = 0;
+          greenCells += redCells;
+          redCells = 0;
         }
       }
 
       for (i = 0; i < aSpyColumnSpan; i++)
       {
         Rectangle newRectangle;
-        if (i < greenPixels)
+        if (i < greenCells)
           newRectangle = RectCanvas.CreateImageRectangle(greenPackPath, greenPackPath, name + "_" + i);
-        else if (i < (greenPixels + yellowPixels))
+        else if (i < (greenCells + yellowCells))
           newRectangle = RectCanvas.CreateImageRectangle(yellowPackPath, yellowPackPath, name + "_" + i);
         else
           newRectangle = RectCanvas.CreateImageRectangle(redPackPath, redPackPath, name + "_" + i);
@@ -1535,7 +1532,7 @@ namespace OrcConquestLib
     public void RemoveSpySprite(RectCanvas gc, string aPrefix)
     {
       UIElementCollection uiItems = gc.Children;
-      Image foundRect = FindSpyRectangle(gc, aPrefix, mId);
+      Rectangle foundRect = FindSpyRectangle(gc, aPrefix, mId);
       if (foundRect != null)
       {
         uiItems.Remove(foundRect);
@@ -1545,14 +1542,14 @@ namespace OrcConquestLib
     /// <summary >Draw a new spy in the Gc "spy ground".</summary>
     public static void DrawSpy(RectCanvas aGc, string aFigureName, Utility.Side aSide, int aExpLevel, int aY, int aX, int aZoomLevel)
     {
-      Image pngRect = GetSpyRectangle(aFigureName, aSide, aX, aExpLevel, aZoomLevel);
+      Rectangle pngRect = GetSpyRectangle(aFigureName, aSide, aX, aExpLevel, aZoomLevel);
       aGc.Children.Add(pngRect);
 
       Canvas.SetLeft(pngRect, aX);
       Canvas.SetTop(pngRect, aY);
     }
 
-    public static Image GetSpyRectangle(string aFigureName, Utility.Side aSide, int aId, int aExpLevel, int aZoomLevel)
+    public static Rectangle GetSpyRectangle(string aFigureName, Utility.Side aSide, int aId, int aExpLevel, int aZoomLevel)
     {
       return RectCanvas.CreateImageRectangle(GetSpyImage(aFigureName, aZoomLevel, aSide), aFigureName, "spy", aId);
     }
@@ -1562,28 +1559,28 @@ namespace OrcConquestLib
       var imageBrush = new ImageBrush { ImageSource = aBi, };
       // aBi must have a UriSource, since its file name goes into Tag. Size is taken from the
       // bitmap.
-      var rectangle = new Image { Name = aPrefix, Tag = "SetOurSpriteRect '" + Path.GetFileName(aBi.UriSource.ToString()) + "'", Width = aBi.Width, Height = aBi.Height, Fill = imageBrush, };
+      var rectangle = new Rectangle { Name = aPrefix, Tag = "SetOurSpriteRect '" + Path.GetFileName(aBi.UriSource.ToString()) + "'", Width = aBi.Width, Height = aBi.Height, Fill = imageBrush, };
       ImageRect = new SpriteAnimatedSequenceImage(rectangle);
     }
     
     public void SetOurSpriteRect(BitmapImage aBi, string aName)
     {
       var imageBrush = new ImageBrush { ImageSource = aBi, };
-      var rectangle = new Image { Name = aName, Tag = "SetOurSpriteRect(n) '" + Path.GetFileName(aBi.UriSource.ToString()) + "'", Width = aBi.Width, Height = aBi.Height, Fill = imageBrush, };
+      var rectangle = new Rectangle { Name = aName, Tag = "SetOurSpriteRect(n) '" + Path.GetFileName(aBi.UriSource.ToString()) + "'", Width = aBi.Width, Height = aBi.Height, Fill = imageBrush, };
       ImageRect = new SpriteAnimatedSequenceImage(rectangle);
     }
     
     /// <summary>
     /// Find the image rectangle whose name is aPrefix_spyId
     /// </summary>
-    public static Image FindSpyRectangle(Canvas aCanvas, string aPrefix, int aSpyId)
+    public static Rectangle FindSpyRectangle(Canvas aCanvas, string aPrefix, int aSpyId)
     {
       UIElementCollection uiItems = aCanvas.Children;
       string rectName = aPrefix + "_" + aSpyId.ToString();
       foreach (object uiItem in uiItems)
       {
         // Only the first element named aPrefix_id is returned. Null if none.
-        if (uiItem is Image pngRect && pngRect.Name == rectName)
+        if (uiItem is Rectangle pngRect && pngRect.Name == rectName)
           return pngRect;
       }
       return null;
@@ -1595,7 +1592,7 @@ namespace OrcConquestLib
     /// </summary>
     public static BitmapImage GetSpyImage(string aFigureName, int aZoomLevel, Utility.Side aSide)
     {
-      Image itmImage = Utility.ZoomImageCpx.GetZoomImage(aFigureName, aZoomLevel)?.ImageValue;
+      Rectangle itmImage = Utility.ZoomImageCpx.GetZoomImage(aFigureName, aZoomLevel)?.ImageValue;
       // Null when the figure has no image at this zoom.
       if (itmImage == null)
         return null;
@@ -1842,7 +1839,7 @@ namespace OrcConquestLib
     /// </summary>
     public virtual void SetImageRect(StatContents aStat, int aZoomLevel)
     {
-      Image bkRect;
+      Rectangle bkRect;
       Grid statGrid = CreateSpyStatGrid(this, false, aStat, aZoomLevel);
       string imageName = "spy_" + mId.ToString();
       bkRect = RectCanvas.CreateImageRectangle(statGrid, imageName, imageName);

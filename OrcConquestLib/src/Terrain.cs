@@ -36,39 +36,39 @@ namespace OrcConquestLib
 
         public static Brush GetTerrainColor(TerrainType aTerType)
         {
-            Brush lType;
+            Brush brush;
 
             switch (aTerType)
             {
                 case TerrainType.CLEAR:
-                    lType = Brushes.LightGoldenrodYellow;
+                    brush = Brushes.LightGoldenrodYellow;
                     break;
                 case TerrainType.DESERT:
-                    lType = Brushes.Yellow;
+                    brush = Brushes.Yellow;
                     break;
                 case TerrainType.FOREST:
-                    lType = Brushes.Green;
+                    brush = Brushes.Green;
                     break;
                 case TerrainType.HILLS:
-                    lType = Brushes.Brown;
+                    brush = Brushes.Brown;
                     break;
                 case TerrainType.MOUNTAIN:
-                    lType = Brushes.White;
+                    brush = Brushes.White;
                     break;
                 case TerrainType.SHALLOW_WATER:
-                    lType = Brushes.Aqua;
+                    brush = Brushes.Aqua;
                     break;
                 case TerrainType.DEEP_WATER:
-                    lType = Brushes.DarkBlue;
+                    brush = Brushes.DarkBlue;
                     break;
                 // SWAMP, RIVERBEND, DONTCARE and APPROPRIATE have no colour of their own and all
                 // share gray.
                 default:
-                    lType = Brushes.Gray;
+                    brush = Brushes.Gray;
                     break;
             }
 
-            return lType;
+            return brush;
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace OrcConquestLib
         {
             // Each call takes a fresh id from GetNextId, so repeated calls give rectangles with
             // different ids.
-            return GetSpyRectangle(GetImprovementFigure(aPixSize), BType.ToString(), Utility.Work.GetNextId());
+            return GetBuildingRectangle(GetImprovementFigure(aPixSize), BType.ToString(), Utility.Work.GetNextId());
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace OrcConquestLib
             }
         }
 
-        public static Rectangle GetSpyRectangle(string aFigureName, string aPrefix, int aId)
+        public static Rectangle GetBuildingRectangle(string aFigureName, string aPrefix, int aId)
         {
             return WpfGameLib.RectCanvas.CreateImageRectangle(GetBuildingImage(aFigureName), aFigureName, aPrefix, aId);
         }

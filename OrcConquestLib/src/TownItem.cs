@@ -495,7 +495,7 @@ namespace OrcConquestLib
         {
             List<OrcaTypeCount> needL = new List<OrcaTypeCount>();
             OrcanomicUnitItem.UnitSubType food = OrcanomicUnitItem.UnitSubType.STOR_FOOD;
-            OrcanomicUnitItem.UnitSubType lumber = OrcanomicUnitItem.UnitSubType.STOR_LOG;
+            OrcanomicUnitItem.UnitSubType log = OrcanomicUnitItem.UnitSubType.STOR_LOG;
             OrcanomicUnitItem.UnitSubType bread = OrcanomicUnitItem.UnitSubType.STOR_BREAD;
             // RUINS, OBJECTIVE, NONE and METROPOLIS all fall to the default case and need the full
             // city set.
@@ -506,16 +506,16 @@ namespace OrcConquestLib
                     break;
                 case TownType.TOWN:
                     needL.Add(new OrcaTypeCount(food, 1));
-                    needL.Add(new OrcaTypeCount(lumber, 1));
+                    needL.Add(new OrcaTypeCount(log, 1));
                     break;
                 case TownType.CITY:
                     needL.Add(new OrcaTypeCount(food, 1));
-                    needL.Add(new OrcaTypeCount(lumber, 1));
+                    needL.Add(new OrcaTypeCount(log, 1));
                     needL.Add(new OrcaTypeCount(bread, 1));
                     break;
                 default:
                     needL.Add(new OrcaTypeCount(food, 1));
-                    needL.Add(new OrcaTypeCount(lumber, 1));
+                    needL.Add(new OrcaTypeCount(log, 1));
                     needL.Add(new OrcaTypeCount(bread, 1));
                     break;
             }
@@ -525,19 +525,19 @@ namespace OrcConquestLib
         public List<OrcaTypeCount> GetGrowthNeeds()
         {
             List<OrcaTypeCount> needL = new List<OrcaTypeCount>();
-            OrcanomicUnitItem.UnitSubType lumber = OrcanomicUnitItem.UnitSubType.STOR_LOG;
+            OrcanomicUnitItem.UnitSubType log = OrcanomicUnitItem.UnitSubType.STOR_LOG;
             OrcanomicUnitItem.UnitSubType bread = OrcanomicUnitItem.UnitSubType.STOR_BREAD;
-            OrcanomicUnitItem.UnitSubType lumberT = OrcanomicUnitItem.UnitSubType.STOR_LUMBER;
+            OrcanomicUnitItem.UnitSubType lumber = OrcanomicUnitItem.UnitSubType.STOR_LUMBER;
             switch (GetTownType())
             {
                 case TownType.VILLAGE:
-                    needL.Add(new OrcaTypeCount(lumber, 1));
+                    needL.Add(new OrcaTypeCount(log, 1));
                     break;
                 case TownType.TOWN:
                     needL.Add(new OrcaTypeCount(bread, 1));
                     break;
                 case TownType.CITY:
-                    needL.Add(new OrcaTypeCount(lumberT, 1));
+                    needL.Add(new OrcaTypeCount(lumber, 1));
                     break;
                 default:
                     needL.Add(new OrcaTypeCount(bread, 3));
@@ -1017,10 +1017,10 @@ namespace OrcConquestLib
         #endregion
 
         #region Science
-        public void GetScienceProductionString(int aBaseInd, out string aToolTipS, TextBlock aTextBlock1)
+        public void GetScienceProductionString(int aBaseScience, out string aToolTipS, TextBlock aTextBlock1)
         {
             string s;
-            int prod = GetScienceProduction(aBaseInd, out s, out _, out _, out _);
+            int prod = GetScienceProduction(aBaseScience, out s, out _, out _, out _);
             aToolTipS = s;
             AddColoredRun(aTextBlock1, prod);
         }
@@ -1807,42 +1807,42 @@ namespace OrcConquestLib
             }
         }
 
-        private static List<ColumnDefinition> GetColumnDefs(out int aSpyStatWidth)
+        private static List<ColumnDefinition> GetColumnDefs(out int aTotalWidth)
         {
             List<ColumnDefinition> columnDefinitions = new List<ColumnDefinition>();
-            aSpyStatWidth = 0;
+            aTotalWidth = 0;
             for (int i = 0; i < 10; i++)
             {
                 columnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(10) });
-                aSpyStatWidth += 10;
+                aTotalWidth += 10;
             }
             return columnDefinitions;
         }
 
-        private static List<RowDefinition> GetRowDefs(out int aSpyStatHeight)
+        private static List<RowDefinition> GetRowDefs(out int aTotalHeight)
         {
             List<RowDefinition> rowDefs = new List<RowDefinition>();
-            aSpyStatHeight = 0;
+            aTotalHeight = 0;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
             rowDefs.Add(new RowDefinition() { Height = new GridLength(10) });
-            aSpyStatHeight += 10;
+            aTotalHeight += 10;
 
             return rowDefs;
         }
@@ -1892,21 +1892,21 @@ namespace OrcConquestLib
 
         public string GetReportType(bool aInsertNewline)
         {
-            string invis = aInsertNewline ? "Orcanomics" + Environment.NewLine : "Orcanomics ";
+            string reportType = aInsertNewline ? "Orcanomics" + Environment.NewLine : "Orcanomics ";
             switch (GetProdReportLevel())
             {
                 case ProdReportLevel.REPORT:
-                    invis += "Report";
+                    reportType += "Report";
                     break;
                 case ProdReportLevel.WARNING:
-                    invis += "Warning";
+                    reportType += "Warning";
                     break;
                 default:
-                    invis += "Problem";
+                    reportType += "Problem";
                     break;
             }
 
-            return invis;
+            return reportType;
         }
 
         public ProdReportLevel GetProdReportLevel()

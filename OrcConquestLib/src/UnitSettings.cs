@@ -393,9 +393,9 @@ namespace OrcConquestLib
         /// <summary>
         /// The match against UnitKey ignores case. aZoomLevel is not used.
         /// </summary>
-        public string GetIdStringFromDwellingKey(string aDwellingKey, int aZoomLevel)
+        public string GetIdStringFromUnitKey(string aUnitKey, int aZoomLevel)
         {
-            UnitTypeIdString ts = UnitTypeIds.Find(x => string.Compare(x.UnitKey, aDwellingKey, true) == 0);
+            UnitTypeIdString ts = UnitTypeIds.Find(x => string.Compare(x.UnitKey, aUnitKey, true) == 0);
             return ts?.IdString;
         }
         public TechDefItem.TechType GetTechTypeFromUnitType(SpyItem.UnitType aUnitType)
@@ -405,9 +405,9 @@ namespace OrcConquestLib
                 return ts.TTechType;
             return TechDefItem.TechType.INVALID;
         }
-        public TechDefItem.TechType GetTechTypeFromDwellingKey(string aDwellingKey)
+        public TechDefItem.TechType GetTechTypeFromUnitKey(string aUnitKey)
         {
-            UnitTypeIdString ts = UnitTypeIds.Find(x => string.Compare(x.UnitKey, aDwellingKey, true) == 0);
+            UnitTypeIdString ts = UnitTypeIds.Find(x => string.Compare(x.UnitKey, aUnitKey, true) == 0);
             if (ts != null)
                 return ts.TTechType;
             return TechDefItem.TechType.INVALID; 
@@ -428,11 +428,11 @@ namespace OrcConquestLib
         public string IdString { get; set; }
 
         public UnitSideIdString() { }
-        public UnitSideIdString(string aDwellingKey,
+        public UnitSideIdString(string aUnitKey,
                             string aSideKey,
                             string aIdString)
         {
-            UnitKey = aDwellingKey;
+            UnitKey = aUnitKey;
             SideKey = aSideKey;
             IdString = aIdString;
         }
@@ -478,7 +478,7 @@ namespace OrcConquestLib
         public TechDefItem.TechType TTechType { get; set; }
         public int RepairHpCost { get; set; }
         public UnitTypeIdString() { }
-        public UnitTypeIdString(string aDwellingKey,
+        public UnitTypeIdString(string aUnitKey,
                     string aName,
                     SpyItem.UnitType aTType,
                     string aIdString,
@@ -491,7 +491,7 @@ namespace OrcConquestLib
                     TechDefItem.TechType aTechType,
                     int aRepairHpCost)
         {
-            UnitKey = aDwellingKey;
+            UnitKey = aUnitKey;
             Name = aName;
             UType = aTType;
             IdString = aIdString;

@@ -164,11 +164,11 @@ namespace OrcConquestLib
                 return false;
             }
 
-            bool includeOrcs;
+            bool allSameOwner;
 
             List<Square> allTownsL = Utility.Work.Board.GetAllTowns();
-            // includeOrcs is filled in but not read by this method.
-            List<Square> allCapitalsL = Utility.Work.mAlliances.GetAllCapitals(out includeOrcs);
+            // allSameOwner is filled in but not read by this method.
+            List<Square> allCapitalsL = Utility.Work.mAlliances.GetAllCapitals(out allSameOwner);
 
             switch (VType)
             {

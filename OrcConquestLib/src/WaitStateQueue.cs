@@ -121,13 +121,13 @@ namespace OrcConquestLib
         /// Replacing a level also empties every level above it, so steps queued above a replaced
         /// level are discarded.
         /// </summary>
-        public void ReplaceQueue(int queueNum, WaitStateWithArgList hetL)
+        public void ReplaceQueue(int queueNum, WaitStateWithArgList aList)
         {
             if (!IsValidQueueNumber(queueNum))
             {
                 throw new ApplicationException("ReplaceQueue: queueNum=" + queueNum.ToString() + " beyond end of list");
             }
-            mQueueL[queueNum] = new WaitStateWithArgList(hetL);
+            mQueueL[queueNum] = new WaitStateWithArgList(aList);
 
             for (int ii = queueNum + 1; ii < NUM_QUEUES; ii++)
             {
