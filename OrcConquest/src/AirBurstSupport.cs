@@ -166,7 +166,7 @@ namespace OrcConquest
 
             Square defenderSq = aSquares[0];
             BattleItem battleItem = Work.Board.AttacksThisTurnL.GetByDefenderSquare(defenderSq.ToSqRc());
-            List<SpyItem> defendersInBattle = new List<SpyItem>();
+            List<SpyItem> unitsInBattle = new List<SpyItem>();
 
             int zoomLevel = Utility.ZoomImageCpx.ZoomLevel;
 
@@ -185,30 +185,30 @@ namespace OrcConquest
                 for (int ndx = 0; ndx < sq.Spies.GetCount(); ndx++)
                 {
                     SpyItem si = sq.Spies[ndx];
-                    Rectangle firstFigure;
+                    Rectangle burstRect;
                     int xoff;
                     int yoff;
-                    GetSizedBurstImage(pixSize, out xoff, out yoff, out firstFigure);
+                    GetSizedBurstImage(pixSize, out xoff, out yoff, out burstRect);
 
-                    double widthPercentOfHex = mMasterController.GetUnitHexPercent(firstFigure, Utility.ZoomImageCpx.HexWidth, Utility.ZoomImageCpx.HexHeight, zoomLevel) + 0.1;
+                    double widthPercentOfHex = mMasterController.GetUnitHexPercent(burstRect, Utility.ZoomImageCpx.HexWidth, Utility.ZoomImageCpx.HexHeight, zoomLevel) + 0.1;
                     // Up to 4 units share a hex. ndx selects each unit's offset from the hex
                     // centre.
-                    var hexCenter = mMasterController.SetMultiUnitOffset(hexOnScreen.HexPoly, ndx, 4, Utility.ZoomImageCpx.HexWidth, Utility.ZoomImageCpx.HexHeight, widthPercentOfHex);
+                    var unitOffset = mMasterController.SetMultiUnitOffset(hexOnScreen.HexPoly, ndx, 4, Utility.ZoomImageCpx.HexWidth, Utility.ZoomImageCpx.HexHeight, widthPercentOfHex);
 
                     // Only units active this round and taking part in this battle get a burst and
                     // count toward the battle sound.
                     if (si.IsActiveThisRound(aCurRound) && battleItem.HasUnitId(si.IdValue))
                     {
-                        points.Add(new Point((int)(point.X + hexCenter.X), (int)(point.Y + hexCenter.Y)));
-                        defendersInBattle.Add(si);
+                        points.Add(new Point((int)(point.X + unitOffset.X), (int)(point.Y + unitOffset.Y)));
+                        unitsInBattle.Add(si);
                         actualSpySprites += 1;
                     }
                 }
             }
 
-            if (defendersInBattle.Count > 0)
+            if (unitsInBattle.Count > 0)
             {
-                string sound = SpyItem.GetBattleSound(defendersInBattle);
+                string sound = SpyItem.GetBattleSound(unitsInBattle);
                 Utility.SoundManager.StartSound(sound);
             }
 
@@ -760,9 +760,9 @@ namespace OrcConquest
             }
 
             // determine actual location
-            var path = Utility.Work.Board.LocationAlongPath(aUnit, baseSq, destInOneTurn, out List<Node> actualPath);
+            var endSq = Utility.Work.Board.LocationAlongPath(aUnit, baseSq, destInOneTurn, out List<Node> actualPath);
 
-            if (path != null)
+            if (endSq != null)
             {
                 mMasterController.MoveUnitToDestRC(aCurQueue, baseSq, aUnit, actualPath, aNextStates, aVisualControl);
             }
@@ -882,13 +882,13 @@ namespace OrcConquest
             logger.Info( "EitherTurnSequence: " + aCurSide + " starting their turn");
             Work.Board.AttacksThisTurnL.Clear();
             Square capital = Utility.Work.Board.GetCapital(aCurSide);
-            List<SpyItem> v = Utility.Work.Board.GetAllUnits(aCurSide);
+            List<SpyItem> units = Utility.Work.Board.GetAllUnits(aCurSide);
 
             int subQueueNum = WaitStateQueue.GetSubQueueNumber(aCurQueue);
 
             // A side gets a full turn if it has a capital, or has units and is not OTHER (neutral).
             // Otherwise it only runs the non-player end-of-turn calculations.
-            if (capital != null || (v.Count > 0 && aCurSide != Side.OTHER))
+            if (capital != null || (units.Count > 0 && aCurSide != Side.OTHER))
             {
                 List<ResultLine> turnMsg;
                 // Turn messages are shown only to human players, and only when explain lines exist
@@ -904,7 +904,7 @@ namespace OrcConquest
                         new WaitStateWithArgList(
                             new WaitStateWithArg(WaitState.CenterOnSquare2, subQueueNum, aCurSide, aVisualControl),                 // center on capital
                             new WaitStateWithArg(WaitState.EitherInit, subQueueNum, aCurSide, aVisualControl),                      // all the turn stuff
-                            new WaitStateWithArg(WaitState.CompDoOrders, subQueueNum, aCurSide, capital, v, aVisualControl),        // computer orders
+                            new WaitStateWithArg(WaitState.CompDoOrders, subQueueNum, aCurSide, capital, units, aVisualControl),        // computer orders
                             new WaitStateWithArg(WaitState.RedrawBattleSquares, aVisualControl),                                    // redraw
                             new WaitStateWithArg(WaitState.ShowResultBox, turnMsg)                                                  // message box
                         ));
@@ -915,7 +915,7 @@ namespace OrcConquest
                         new WaitStateWithArgList(
                             new WaitStateWithArg(WaitState.CenterOnSquare2, subQueueNum, aCurSide, aVisualControl),                 // center on capital
                             new WaitStateWithArg(WaitState.EitherInit, subQueueNum, aCurSide, aVisualControl),                      // all the turn stuff
-                            new WaitStateWithArg(WaitState.CompDoOrders, subQueueNum, aCurSide, capital, v, aVisualControl),        // computer orders
+                            new WaitStateWithArg(WaitState.CompDoOrders, subQueueNum, aCurSide, capital, units, aVisualControl),        // computer orders
                             new WaitStateWithArg(WaitState.RedrawBattleSquares, aVisualControl)                                     // redraw
                         ));
                 }
@@ -1027,19 +1027,19 @@ namespace OrcConquest
         {
             // let's see if there are any effective units left
             List<SpyItem> effAttackers = GetEffectiveUnits(attackers, 5, false);
-            List<SpyItem> effInEference = GetEffectiveUnits(defenders, 5, false);
+            List<SpyItem> effDefenders = GetEffectiveUnits(defenders, 5, false);
             List<SpyItem> effNoRuin = GetEffectiveUnits(defenders, 5, true);
 
-            if (effAttackers.Count == 0 && effInEference.Count == 0)
+            if (effAttackers.Count == 0 && effDefenders.Count == 0)
             {
                 return null;    // no victory
             }
             else if (effAttackers.Count == 0)
             {
-                // Index 0 is safe because this branch runs only when effInEference is non-empty.
-                return effInEference[0].SideValue;  // defenders win because no attacker units are effective
+                // Index 0 is safe because this branch runs only when effDefenders is non-empty.
+                return effDefenders[0].SideValue;  // defenders win because no attacker units are effective
             }
-            else if (effNoRuin.Count == 0 || (effInEference.Count == 0 && aCurRound > 4))
+            else if (effNoRuin.Count == 0 || (effDefenders.Count == 0 && aCurRound > 4))
             {
                 return effAttackers[0].SideValue;   // attackers win because no defender units are effective
             }
@@ -1067,7 +1067,7 @@ namespace OrcConquest
             // evaluate attacks
 
             List<SpyItem> effAttackers = GetEffectiveUnits(attackers, curRound, false);
-            List<SpyItem> effInEference = GetEffectiveUnits(defenders, curRound, true);
+            List<SpyItem> effDefenders = GetEffectiveUnits(defenders, curRound, true);
 
             // Initiative order for this round. Each effective unit gets a 0-99 roll, and defenders
             // get +10. The list is sorted highest first, so defenders tend to fire earlier. Damage
@@ -1078,7 +1078,7 @@ namespace OrcConquest
             {
                 masterList.Add(new Tuple<int, SpyItem>(Utility.rnd.Next(100), attacker));
             }
-            foreach (var defender in effInEference)
+            foreach (var defender in effDefenders)
             {
                 masterList.Add(new Tuple<int, SpyItem>(Utility.rnd.Next(100) + 10, defender));
             }
@@ -1131,36 +1131,36 @@ namespace OrcConquest
 
             // ------------- attackers
             AddEliminationImage(attackers, attackerLosses, attackerRetreats, mAtkLossImages, mAtkRetreatImages, curRound);
-            foreach (var image in from item in attackerLosses select item.Item2)
+            foreach (var unit in from item in attackerLosses select item.Item2)
             {
-                ResultLine besad = new ResultLine("Attacker " + image.GetNameSummary() + "   destroyed.");
-                besad.LineBrush = image.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
-                aCombatLog.Add(besad);
+                ResultLine logLine = new ResultLine("Attacker " + unit.GetNameSummary() + "   destroyed.");
+                logLine.LineBrush = unit.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
+                aCombatLog.Add(logLine);
                 // Destroyed attackers are removed from the battle right away. Retreating attackers
                 // are only logged here and are handed to ImplementLosses below.
-                battleItem.RemoveAttacker(image.IdValue);
+                battleItem.RemoveAttacker(unit.IdValue);
             }
-            foreach (var image in from item in attackerRetreats select item.Item2)
+            foreach (var unit in from item in attackerRetreats select item.Item2)
             {
-                ResultLine besad = new ResultLine("Attacker " + image.GetNameSummary() + "   retreated.");
-                besad.LineBrush = image.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
-                aCombatLog.Add(besad);
+                ResultLine logLine = new ResultLine("Attacker " + unit.GetNameSummary() + "   retreated.");
+                logLine.LineBrush = unit.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
+                aCombatLog.Add(logLine);
             }
 
             // ------------- defenders
             AddEliminationImage(defenders, defenderLosses, defenderRetreats, mDefLossImages, mDefRetreatImages, curRound);
-            foreach (var image in from item in defenderLosses select item.Item2)
+            foreach (var unit in from item in defenderLosses select item.Item2)
             {
-                ResultLine beddsd = new ResultLine("Defender " + image.GetNameSummary() + "   destroyed.");
-                beddsd.LineBrush = image.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
-                aCombatLog.Add(beddsd);
-                battleItem.RemoveUnit(image.IdValue);
+                ResultLine logLine = new ResultLine("Defender " + unit.GetNameSummary() + "   destroyed.");
+                logLine.LineBrush = unit.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
+                aCombatLog.Add(logLine);
+                battleItem.RemoveUnit(unit.IdValue);
             }
-            foreach (var image in from item in defenderRetreats select item.Item2)
+            foreach (var unit in from item in defenderRetreats select item.Item2)
             {
-                ResultLine beddsd = new ResultLine("Defender " + image.GetNameSummary() + "   retreated.");
-                beddsd.LineBrush = image.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
-                aCombatLog.Add(beddsd);
+                ResultLine logLine = new ResultLine("Defender " + unit.GetNameSummary() + "   retreated.");
+                logLine.LineBrush = unit.IsHumanPlayer() ? Brushes.DarkRed : Brushes.DarkGreen;
+                aCombatLog.Add(logLine);
             }
 
 

@@ -52,9 +52,9 @@ namespace OrcConquest
 
             // Each command is wrapped in a new BuildQueueCommand, so edits made in this window
             // stay local until GetBuildQueue hands the list back.
-            foreach (BuildQueueCommand ai in mSquare.Town.BuildQueue)
+            foreach (BuildQueueCommand cmd in mSquare.Town.BuildQueue)
             {
-                BuildQueue.Add(new BuildQueueCommand(ai));
+                BuildQueue.Add(new BuildQueueCommand(cmd));
             }
             // Turn estimates depend on queue order, saved industry and per-turn industry. The same
             // call follows every add or reorder so the shown turns stay current.

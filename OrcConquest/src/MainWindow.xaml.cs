@@ -465,7 +465,7 @@ namespace OrcConquest
             ydir = 0;
 
             double numVisibleCols = mMap1.GetNumVisibleCols();
-            double numTotalCols = mMap1.GetNumPossibleCols();
+            double numPossibleCols = mMap1.GetNumPossibleCols();
             double numVisbleRows = mMap1.GetNumVisibleRows();
             double numTotalRows = mMap1.GetNumPossibleRows();
             int diagScrollX = (int)(numVisibleCols / 5.0 + 1.0);
@@ -531,7 +531,7 @@ namespace OrcConquest
             int curRow = mMap1.UpperLeftPosition.CurRow;
 
             int minRow = -(int)(numVisbleRows * 0.4);
-            int minCol = -(int)(numTotalCols * 0.4);
+            int minCol = -(int)(numPossibleCols * 0.4);
             int maxRow = mMap1.NumRows;
             int maxCol = mMap1.NumCols;
 

@@ -498,8 +498,8 @@ namespace OrcConquest
                     orc2.MaxUnits = 20;  //from start
                     FulfillTechList(Utility.Side.GREEN, techList);
 
-                    PlayerItem white = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.PURPLE);
-                    white.MaxUnits = 50;  //from start
+                    PlayerItem purple = Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.PURPLE);
+                    purple.MaxUnits = 50;  //from start
                     FulfillTechList(Utility.Side.PURPLE, techList);
                     break;
 
@@ -556,7 +556,7 @@ namespace OrcConquest
 
             Utility.Side playerSide = Utility.Side.GREEN;
             int playerInd = 1;
-            bool allyCo = false; 
+            bool hasHuman = false; 
 
             foreach (PlayerPosition pp in aData.PlayerPosL)
             {
@@ -566,11 +566,11 @@ namespace OrcConquest
                 }
                 playerSide = Utility.mAllSettings.GetSideValueFromPlayerKey(pp.Key);
                 // An alliance is flagged true when its side's AI in the generator data is HUMAN.
-                allyCo = (aData.GetSideAi(playerSide)
+                hasHuman = (aData.GetSideAi(playerSide)
                     == PlayerItem.AiType.HUMAN);
 
                 Alliance a = new Alliance(playerSide.ToString() + " Alliance", playerInd,
-                    0, 0, new PlayerList(), allyCo);
+                    0, 0, new PlayerList(), hasHuman);
                 Utility.Work.mAlliances.AddItem(a);
 
                 Utility.Work.mAlliances.CreateGeneratedPlayer(playerInd, playerSide,
@@ -581,17 +581,17 @@ namespace OrcConquest
 
             //We don't have choice of Neutral, it is always there.
 
-            //Setting neutral player ai level
-            int neutralAi;
-            // Neutral AI level is 1 for Medium or Hard neutral difficulty and 0 otherwise.
+            //Setting neutral player starting experience level
+            int neutralStartingExpLevel;
+            // The neutral starting experience level is 1 for Medium or Hard neutral difficulty and 0 otherwise.
             if (aData.NeuDiff == Utility.NeutralDifficulty.MEDIUM ||
                 aData.NeuDiff == Utility.NeutralDifficulty.HARD)
             {
-                neutralAi = 1;
+                neutralStartingExpLevel = 1;
             }
             else
             {
-                neutralAi = 0;
+                neutralStartingExpLevel = 0;
             }
 
             TechnologyList neuTl = CreateStartingTechs();            
@@ -602,7 +602,7 @@ namespace OrcConquest
             a5 = Utility.Work.mAlliances.GetAllianceFromAllNum(5);
             a5.AddPlayer(Utility.Side.OTHER,
                 Utility.mAllSettings.GetPlayerKeyFromSideValue(Utility.Side.OTHER),
-                -1, -1, PlayerItem.AiType.STAGNANT, 200, 0, 100, 0, neuTl, "normal", neutralAi);
+                -1, -1, PlayerItem.AiType.STAGNANT, 200, 0, 100, 0, neuTl, "normal", neutralStartingExpLevel);
 
             // mHumanPlayer is cached only after every player exists.
             mHumanPlayer = Utility.Work.mAlliances.GetHumanPlayer();
@@ -1171,9 +1171,9 @@ namespace OrcConquest
         {
             List<ResultLine> strLAnnounce = new List<ResultLine>();
             VictoryCondition.GameEndType conditionEnding = default;
-            string aWinner = default;
+            string reason = default;
             if (!Utility.Work.Board.IsGameEnding(Utility.Work.mAlliances.GetHumanSide()
-                .GetValueOrDefault(), out conditionEnding, out strLAnnounce, out aWinner))
+                .GetValueOrDefault(), out conditionEnding, out strLAnnounce, out reason))
             {
                 ResultBox.ShowError("EndGameList: Game not ending after all", null);
                 return;
@@ -1183,7 +1183,7 @@ namespace OrcConquest
             // branch.
             bool humanWon = (conditionEnding == VictoryCondition.GameEndType.VICTORY);
 
-            mAirBurstSupport.SetEndingArgs(humanWon, aWinner,
+            mAirBurstSupport.SetEndingArgs(humanWon, reason,
                 out string sound1, out string sound2, out strLAnnounce);
 
             WaitStateWithArgList wsaL = new WaitStateWithArgList(
@@ -1590,12 +1590,12 @@ namespace OrcConquest
             List<ResultLine> eventLines = new List<ResultLine>();
             mAirBurstSupport.DoEvents(side, mMap1.gc, this, eventLines);
 
-            PlayerItem humanSide = Utility.Work.mAlliances.GetHumanPlayer();
+            PlayerItem humanPlayer = Utility.Work.mAlliances.GetHumanPlayer();
                 List<string> eventLinesStr = new List<string>(
                     from x in eventLines select "event: " + x.Text);
                 Utility.Work.mEventLog.AddRange(eventLinesStr);
 
-            if (humanSide.SideValue == side)
+            if (humanPlayer.SideValue == side)
             {
                 UpdateCommandMenu(mIgnoreEvents);
             }
@@ -2416,10 +2416,10 @@ namespace OrcConquest
             }
 
             VictoryCondition.GameEndType conditionEnding = default;
-            string aWinner = default;
+            string reason = default;
             List<ResultLine> strLAnnounce = default;
             if (Utility.Work.Board.IsGameEnding(Utility.Work.mAlliances.GetHumanSide().GetValueOrDefault(),
-                out conditionEnding, out strLAnnounce, out aWinner))
+                out conditionEnding, out strLAnnounce, out reason))
             {
                 mIgnoreEvents = false;
                 WaitStateWithArgList wsaL = new WaitStateWithArgList(

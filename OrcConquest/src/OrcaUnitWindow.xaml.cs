@@ -333,15 +333,15 @@ namespace OrcConquest
       foreach (Square sq in surround)
       {
         // Use the first unit
-        OrcaUnitLoc oui = sq.GetFirstOrcaLoc();
+        OrcaUnitLoc oul = sq.GetFirstOrcaLoc();
 
-        if ((oui == null) || (oui.UnitItem == null))
+        if ((oul == null) || (oul.UnitItem == null))
           continue;
 
         // Only Storage neighbours are offered as inputs, whatever this unit's output type.
-        if (oui.UnitItem.SubTypeValue == OrcanomicUnitItem.UnitSubType.STOR_ALL)
+        if (oul.UnitItem.SubTypeValue == OrcanomicUnitItem.UnitSubType.STOR_ALL)
         {
-          retVal.Add( oui );
+          retVal.Add( oul );
         }
       }
 
@@ -366,17 +366,17 @@ namespace OrcConquest
       foreach (Square sq in surround)
       {
         // Use the first unit
-        OrcaUnitLoc oui = sq.GetOrcaUnits().FirstOrDefault();
+        OrcaUnitLoc oul = sq.GetOrcaUnits().FirstOrDefault();
 
-        if ((oui == null) || (oui.UnitItem == null))
+        if ((oul == null) || (oul.UnitItem == null))
           continue;
 
-        OrcanomicUnitItem orcaU = oui.UnitItem;
+        OrcanomicUnitItem orcaU = oul.UnitItem;
         // A neighbour is offered as an output only if it accepts this unit's output type.
         bool ok = orcaU.Accepts( outType );
         if (ok)
         {
-          retVal.Add( oui );
+          retVal.Add( oul );
         }
       }
       // Add 'None' as an option
@@ -394,8 +394,8 @@ namespace OrcConquest
       foreach (SerializablePoint point in aPoints)
       {
         Square sq = Utility.Work.Board.GetSquare(point.Y, point.X);
-        OrcaUnitLoc oui = new OrcaUnitLoc(sq.GetOrcaUnits()[0].UnitItem, point.Y, point.X);
-        retVal.Add( oui );
+        OrcaUnitLoc oul = new OrcaUnitLoc(sq.GetOrcaUnits()[0].UnitItem, point.Y, point.X);
+        retVal.Add( oul );
       }
 
       return retVal;

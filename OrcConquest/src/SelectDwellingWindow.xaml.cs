@@ -235,17 +235,17 @@ namespace OrcConquest
 			}
 
 			// SelectedItem can be null when the selection is cleared, since the cast uses "as".
-			DwellingData addie = TvBox.SelectedItem as DwellingData;
+			DwellingData selected = TvBox.SelectedItem as DwellingData;
 			this.Unit = null;
 			this.SelType = Utility.SelectionType.Square;
 			// The totals row carries Row and Col of -1, so choosing it changes only the selection
 			// state and opens nothing.
-			if (addie == null || addie.Row < 0 || addie.Col < 0)
+			if (selected == null || selected.Row < 0 || selected.Col < 0)
 			{
 				return;
 			}
-			this.SelRow = addie.Row;
-			this.SelCol = addie.Col;
+			this.SelRow = selected.Row;
+			this.SelCol = selected.Col;
 
 			Square sq = Utility.Work.Board.GetSquare(SelRow, SelCol);
 			sq.DarkenOpacity = 80;

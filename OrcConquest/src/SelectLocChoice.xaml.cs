@@ -64,11 +64,11 @@ namespace OrcConquest
                 } //else
                 sourceList.Add(souLoc);
             } //foreach souLoc in possibleLocs
-            foreach (OrcConquestLib.OrcaUnitLoc souLoc in this.mCurrentLocations)
+            foreach (OrcConquestLib.OrcaUnitLoc curLoc in this.mCurrentLocations)
             {
-                listBox.Items.Add(souLoc.ToNameString());
-                destList.Add(souLoc);
-            } //foreach (OrcConquestLib.OrcaUnitLoc souLoc in this.mCurrentLocations)
+                listBox.Items.Add(curLoc.ToNameString());
+                destList.Add(curLoc);
+            } //foreach (OrcConquestLib.OrcaUnitLoc curLoc in this.mCurrentLocations)
             // The possible list goes through a copy, so later edits to listBox never reach
             // mPossibleLocations.
             posslistBox.Tag = sourceList;

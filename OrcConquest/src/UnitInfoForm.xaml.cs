@@ -85,7 +85,7 @@ namespace OrcConquest
             int titleFontSize = 20;  // adjust these values as needed
             int descFontSize = 16;
 
-            List<SpyItem> actives = mBi.GetUnits(BattleItem.RequestType.ATTACKER);
+            List<SpyItem> attackers = mBi.GetUnits(BattleItem.RequestType.ATTACKER);
             List<SpyItem> defenders = mBi.GetUnits(BattleItem.RequestType.DEFENDER);
             List<SpyItem> shockTroops = mBi.GetUnits(BattleItem.RequestType.FIRST_ATTACKER);
 
@@ -114,8 +114,8 @@ namespace OrcConquest
             }
 
             // Check if unit is battle active
-            SpyItem ai = actives.Find(x => x.IdValue == aUnit.IdValue);
-            if (ai != null)
+            SpyItem attacker = attackers.Find(x => x.IdValue == aUnit.IdValue);
+            if (attacker != null)
             {
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.ATTACKER, titleFontSize, descFontSize);
 
