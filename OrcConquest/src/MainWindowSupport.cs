@@ -334,7 +334,7 @@ namespace OrcConquest
                     break;
 
                 default:
-                    //Reads the Xml and Flags from the list defined in Setings.Xml doc.
+                    //Reads the Xml and Flags from the list defined in scenariosettings.xml.
                     MapGeneratorData mapData = CreateDataFromScenario(aScenario);
                     if (mapData == null)
                     {

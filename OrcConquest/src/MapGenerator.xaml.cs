@@ -308,7 +308,7 @@ namespace OrcConquest
         private void terrCb_Selected(object sender, RoutedEventArgs e)
         {
             // Fires as soon as index 0 is selected during setup, which already sets "Mixed" before
-            // line 157 sets it again.
+            // SetInitialValues sets it again.
             Data.BaseTerrain = terrCb.SelectedValue.ToString();
         }
 

@@ -20,8 +20,8 @@ namespace OrcConquest
         /// </summary>
         List<OrcConquestLib.OrcaUnitLoc> mPossibleLocations = null;
         /// <summary>
-        /// The caller's list becomes the first Tag list of listBox and is edited in place by
-        /// AddEntry and ClearEntry until the first NONE pick replaces the Tag with a new list.
+        /// The caller's list is copied into the first Tag list of listBox, so AddEntry and
+        /// ClearEntry edit the copy and never the caller's list.
         /// </summary>
         List<OrcConquestLib.OrcaUnitLoc> mCurrentLocations = null;
 
