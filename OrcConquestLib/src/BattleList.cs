@@ -94,8 +94,6 @@ namespace OrcConquestLib
         /// </summary>
         public bool? AddAttacker(SpyItem aAttacker, MyTupleIntInt aAtkSqRc, Square aDefSq)
         {
-            int atkUnitId = aAttacker.IdValue;
-
             MyTupleIntInt defSqRc = aDefSq.ToSqRc();
             // Null means no battle is recorded for that defending square. Otherwise the caller
             // gets BattleItem.AddAttacker's own result.
@@ -248,8 +246,7 @@ namespace OrcConquestLib
             // index gives '?', and 26 or more gives '+'.
             if (aIdx < 0) return ('?');
             if (aIdx > 25) return ('+');
-            int value = (char)(((int)'A')+aIdx);
-            return ((char)value);
+            return (char)('A' + aIdx);
         } // GetAttackLetter()
         /// <summary>
         /// Add a new item with the given destination and so we have an

@@ -715,7 +715,6 @@ public class EventList {
 
   /// <summary>Event:Movement: When triggered reset the source and destination column ownerships</summary>
   private bool HandleMoveLineEvent(EventItem ei, RectCanvas aCanvas, List<ResultLine> aSummaryMsgs) {
-    PlayerItem my_player = Utility.Work.mAlliances.GetPlayerFromSide(ei.ESideValue);
     int my_from;
     if (!Int32.TryParse(ei.StringArg1Value, out my_from)) {
       logger.Error("HandleMoveLineEvent: Can't convert '" + ei.StringArg1Value + "'");

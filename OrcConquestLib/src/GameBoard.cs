@@ -63,7 +63,6 @@ namespace OrcConquestLib
 
 
             // Draw base of plain clear with no-fog or shroud
-            aMapData.GetByLargestPlayer();
             CreateBasePlain(aMapData.RowAmt, aMapData.ColAmt, Terrain.TerrainType.CLEAR);
 
             // Place terrain groups
@@ -175,7 +174,6 @@ namespace OrcConquestLib
 
 
             // Draw base of plain clear with no-fog or shroud
-            aMapData.GetByLargestPlayer();
             Terrain.TerrainType basic = (aMapData.BaseTerrain == "Desert") ? Terrain.TerrainType.DESERT : Terrain.TerrainType.CLEAR;
             CreateBasePlain(aMapData.RowAmt, aMapData.ColAmt, basic);
 
@@ -501,13 +499,11 @@ namespace OrcConquestLib
         private List<Square> GenerateVillages(string aBaseTerrain, int numDwellings, int aMinDistance, List<Square> allSquares)
         {
             List<Square> villageL = new List<Square>();
-            int i, row, col, failedCount;
-            failedCount = 0;
+            int i, row, col;
             for (i = 0; i < numDwellings; i++)
             {
                 if (!GetAvailableDwellingSquare(allSquares, aMinDistance, out row, out col))
                 {
-                    failedCount++;
                     continue;
                 }
                 // With a minimum spacing of 1 or less, the flag passed is true. This is the
@@ -534,10 +530,6 @@ namespace OrcConquestLib
                     fullDwellingL[0].Owner = Utility.Side.OTHER;
                     fullDwellingL[0].Town.Owner = Utility.Side.OTHER;
                     villageL.Add(fullDwellingL[0]);
-                }
-                else
-                {
-                   failedCount++;
                 }
             }
             return villageL;

@@ -149,10 +149,9 @@ namespace OrcConquestLib
             {
                 foreach (Rectangle ir in aItem.IoRectangles)
                 {
-                    Rectangle newIr = ImageHelper.CopyRectangle(ir, ir.Name);
-                    // Only the original rectangle is added, not the copy made on the line above,
-                    // so a WPF element can end up shared by two units; PlaceArrow detaches it from
-                    // its old grid before reusing it.
+                    // The original rectangle is added, not a copy, so a WPF element can end up
+                    // shared by two units; PlaceArrow detaches it from its old grid before reusing
+                    // it.
                     this.IoRectangles.Add(ir);
                 }
             }
@@ -185,12 +184,7 @@ namespace OrcConquestLib
 
         public override string GetUnitFormat(int aZoomLevel)
         {
-            OrcanomicUnitItem oi = this;
-            UnitSubType unitSubType = UnitSubType.NORMAL;
-            if (oi != null)
-            {
-                unitSubType = oi.SubTypeValue;
-            }
+            UnitSubType unitSubType = this.SubTypeValue;
 
             // Low movement means less than a quarter of the maximum move points. For example, 2 of
             // 10 counts as low, and 3 of 10 does not.

@@ -1643,7 +1643,6 @@ namespace OrcConquestLib
       if (doForceReset)
       {
         OffReadiness = 0;
-        DoAttack = false;
         Target = "";
       }
     }

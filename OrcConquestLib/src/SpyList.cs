@@ -56,7 +56,7 @@ namespace OrcConquestLib {
 				if (0 > index || mTheList.Count <= index) {
 					return;
 				} else {
-					mTheList[index] = value as SpyItem;
+					mTheList[index] = value;
 				}
 			}
 

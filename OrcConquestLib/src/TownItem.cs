@@ -558,7 +558,7 @@ namespace OrcConquestLib
                 {
                     OrcaTypeCount s = st.UnitItem.Contents[j];
                     OrcaTypeCount m = need.Find(x => x.SubType == s.SubType);
-                    if (m != null && m.Count >= 1 && m.Count > 0)
+                    if (m != null && m.Count > 0)
                     {
                         // If the store has the whole amount, the need is cleared. Otherwise
                         // everything the store holds is taken and the rest is looked for in later
@@ -1363,7 +1363,7 @@ namespace OrcConquestLib
 
                 // Completing one command frees any left-over saved industry for the next, so the
                 // loop keeps building while commands finish.
-                if (BuildQueue.Count < 1 || BuildQueue.Count < 1)
+                if (BuildQueue.Count < 1)
                 {
                     break;
                 }
@@ -1786,7 +1786,7 @@ namespace OrcConquestLib
             {
                 Source = bi
             };
-            _ = gr.Children.Add(i);
+            gr.Children.Add(i);
             Grid.SetRow(i, aStartRow);
             Grid.SetRowSpan(i, 6);
             Grid.SetColumn(i, aCol);
