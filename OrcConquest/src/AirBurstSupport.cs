@@ -250,9 +250,7 @@ namespace OrcConquest
                 return false;
             }
 
-            var aBoardUc = boardUcArg;
-
-            DrawBattleBursts2(Utility.ZoomLevelToPixSize(aBoardUc.ZoomLevel), 0, 0, squares, aArg3.Value, aNextStates, aBoardUc);
+            DrawBattleBursts2(Utility.ZoomLevelToPixSize(boardUcArg.ZoomLevel), 0, 0, squares, aArg3.Value, aNextStates, boardUcArg);
 
             return true;
         }

@@ -41,7 +41,6 @@ namespace OrcConquest
             mIgnoreEvents = false;
 
             mAirBurstSupport = new AirBurstSupport(HandleWaitState, mMasterController, mBrushHolder);
-            Utility.ZoomLevelToPixSize(mMap1.ZoomLevel);
 
             mMap1.Init(HandleWaitState, 10, 10, mAirBurstSupport, mBrushHolder);
             mMap1.BackgroundBrush = Brushes.Gray;
@@ -567,11 +566,8 @@ namespace OrcConquest
         {
             int? delta = arg1 as int?;
 
-            mAirBurstSupport.ZoomLevelToPixSize();
-
             System.Drawing.Point? cxy = mMap1.GetBoardPtFromMousePosition();
 
-            int countZoomLevel = Utility.ZoomImageCpx.HexZooms.GetCount();
             if (delta > 0)
             {
                 Utility.ZoomImageCpx.SetZoomLevel(
@@ -589,7 +585,6 @@ namespace OrcConquest
 
             zoomValue.Content = Utility.ZoomImageCpx.ZoomLevel;
 
-            mAirBurstSupport.ZoomLevelToPixSize();
             if (cxy != null)
             {
                 mMap1.UpperLeftPosition.LoadOffsets(mMap1.ActualWidth, mMap1.ActualHeight,

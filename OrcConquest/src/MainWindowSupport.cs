@@ -463,11 +463,7 @@ namespace OrcConquest
                     men.TradeAmt = 500;
                     FulfillTechList(Utility.Side.WHITE, techList);
 
-                    Utility.Work.mAlliances.GetPlayerFromSide(Utility.Side.GREEN);
-
                     Utility.Work.Board.SideOnlyColumn(Utility.Side.GREEN, 0);
-
-                    Utility.Work.mAlliances.GetPlayerCapital(Utility.Side.GREEN);
 
                     Utility.Work.Board.SideOnlyColumn(Utility.Side.GREEN, data.ChargeLineCol - 1);
 
@@ -2292,7 +2288,6 @@ namespace OrcConquest
 
         private void PromoteUnits(Utility.Side aSide)
         {
-            Utility.Work.mAlliances.GetPlayerFromSide(aSide);
             foreach (SpyItem unit in Utility.Work.Board.GetAllUnits().FindAll(x => x.SideValue == aSide))
             {
                 unit.PromoteUnit();
