@@ -773,7 +773,7 @@ namespace OrcConquest
             TechnologyList techList = CreateStartingTechs();
             string aName = Utility.mAllSettings.GetPlayerName(aSide);
             PlayerItem p = new PlayerItem(aSide, aName, -1, -1, aAiType, 200, 0, 100, 0,
-                techList, "normal", 1);
+                techList, "normal", SpyItem.LEVEL1_ORDINARY);
             return p;
         }
 

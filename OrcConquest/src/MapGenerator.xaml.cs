@@ -77,7 +77,7 @@ namespace OrcConquest
             LoadAiCb(aCb, aAiType);
 
             PlayerPosition posItem = new PlayerPosition(aSideKey, aAiType, dwAmt, 
-                Utility.CornerType.CORNER, 1);
+                Utility.CornerType.CORNER, SpyItem.LEVEL1_ORDINARY);
 
             Data.PlayerPosL.Add(posItem);
         }

@@ -169,7 +169,7 @@ namespace OrcConquest
                             // Skips unit types whose minimum town type is above this hex's town.
                             if (!demoSq.TownTypeBelow(minTownType))
                             {
-                                int startingLevel = 1;
+                                int startingLevel = SpyItem.LEVEL1_ORDINARY;
                                 int demoId = Work.GetNextId();
                                 string demoName = "unit_" + demoId.ToString();
                                 gb.AddSpyToLocation(0, 0, demoName, demoName, human, SpyItem.MissionType.NONE, startingLevel, uType,

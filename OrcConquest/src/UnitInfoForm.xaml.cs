@@ -128,19 +128,19 @@ namespace OrcConquest
 
             // There is no branch for level 1, so such units show no experience modifier. Level 4
             // and above all count as elite.
-            if (aUnit.ExpLevel == 0)
+            if (aUnit.ExpLevel == SpyItem.LEVEL0_RAW)
             {
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.RED_EXP, titleFontSize, descFontSize);
             }
-            else if (aUnit.ExpLevel == 2)
+            else if (aUnit.ExpLevel == SpyItem.LEVEL2_EXPERIENCED)
             {
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.BRONZE_EXP, titleFontSize, descFontSize);
             }
-            else if (aUnit.ExpLevel == 3)
+            else if (aUnit.ExpLevel == SpyItem.LEVEL3_VETERAN)
             {
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.SILVER_EXP, titleFontSize, descFontSize);
             }
-            else if (aUnit.ExpLevel >= 4)
+            else if (aUnit.ExpLevel >= SpyItem.LEVEL4_ELITE)
             {
                 AddModifierEntry(entries, umL, UnitModifierItem.UnitModifier.GOLD_EXP, titleFontSize, descFontSize);
             }

@@ -1318,7 +1318,7 @@ namespace OrcConquestLib
                     // reserves the square for that one side.
                     bool cantReachPoint = sq.SideOnly != Utility.Side.UNKNOWN && sq.SideOnly != aSide;
 
-                    bool isWalkable = (!hasEnemyArmy && !cantReachPoint && terCost < 999);
+                    bool isWalkable = (!hasEnemyArmy && !cantReachPoint && terCost < TerrainSettings.IMPASSABLE_COST);
                     nodes[r, c] = new Node(r, c, terCost, isWalkable);
 
                     // aDontCountEnemiesHere switches the ignore rule on for one square only,
@@ -1341,7 +1341,7 @@ namespace OrcConquestLib
 
                     // Any terrain cost of 999 or more stays unwalkable whatever the enemy rules
                     // say, so impassable terrain can never be opened up by aDontCountEnemiesInWay.
-                    if (terCost > 998)
+                    if (terCost >= TerrainSettings.IMPASSABLE_COST)
                     {
                         nodes[r, c].IsWalkable = false;
                     }

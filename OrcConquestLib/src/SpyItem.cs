@@ -858,7 +858,7 @@ namespace OrcConquestLib
       // UNIDENTIFIED and PARTIAL report level 1, which the stat grid treats as "no star". Other
       // levels report the real ExpLevel.
       if (IdentLevel == IdentificationLevel.UNIDENTIFIED || IdentLevel == IdentificationLevel.PARTIAL)
-        return 1;
+        return LEVEL1_ORDINARY;
       else
         return ExpLevel;
     }
@@ -1102,7 +1102,7 @@ namespace OrcConquestLib
       int expLevel = aSi.GetIdentExperience();
       // GetIdentExperience reports 1 for UNIDENTIFIED and PARTIAL units, so these units and
       // ordinary units show no star. BASIC contents never show one either.
-      if (expLevel != 1)
+      if (expLevel != LEVEL1_ORDINARY)
       {
         if (aStatContents >= StatContents.MODERATE)
           AddExpLevelIcon(result, pixSize, expLevel, 2, spyStartCol, aZoomLevel, 9, 1);
@@ -1155,7 +1155,7 @@ namespace OrcConquestLib
 
       // Experience star
       int expLevel = aSi.GetIdentExperience();
-      if (expLevel != 1)
+      if (expLevel != LEVEL1_ORDINARY)
       {
         if (aStatContents >= StatContents.MODERATE)
           AddExpLevelIcon(result, pixSize, expLevel, 2, spyStartCol, aZoomLevel, 9, 1);
@@ -1201,7 +1201,7 @@ namespace OrcConquestLib
       string fontPx;
       // The pixel size 25 selects the small burst image with an 8 pt letter. Every other size uses
       // the full image with 16 pt.
-      if (pixSize == 25)
+      if (pixSize == RectCanvas.PixSize25)
       {
         newUri = "pack://application:,,,/images/misc/burst1_25.png";
         iconName = "burst1";
@@ -1802,9 +1802,9 @@ namespace OrcConquestLib
       }
 
       // Bonus for experience
-      if (ExpLevel > 1)
+      if (ExpLevel > LEVEL1_ORDINARY)
         result += (int)((ExpLevel - 1) * (3 * factor));
-      else if (ExpLevel < 1)
+      else if (ExpLevel < LEVEL1_ORDINARY)
         result -= (result > 1 ? 1 : 0);
       return result;
     }

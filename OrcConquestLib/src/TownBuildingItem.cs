@@ -178,15 +178,15 @@ namespace OrcConquestLib
             {
                 // Government costs 150 per level step up to level 3; from level 3 on it returns -1
                 // to mean no further upgrade.
-                if (Level == 0) return 150;
-                if (Level == 1) return 300;
-                if (Level == 2) return 450;
+                if (Level == 0) return TownItem.COST_GOV1;
+                if (Level == 1) return TownItem.COST_GOV2;
+                if (Level == 2) return TownItem.COST_GOV3;
 
                 return -1; //Not supported
             }
 
             // Other types rise by 20 per level: Level 0 costs 40, Level 1 costs 60, Level 4 costs
-            // 100, with no upper limit.
+            // 120, with no upper limit.
             return 20 + (Level + 1) * 20;
         }
 

@@ -1781,7 +1781,7 @@ namespace OrcConquestLib
 
         private static void AddBuilding(Grid gr, TownBuildingItem aBuilding, int aCol, int aStartRow)
         {
-            BitmapImage bi = aBuilding.GetBuildingImage(100);
+            BitmapImage bi = aBuilding.GetBuildingImage(RectCanvas.PixSize100);
             Image i = new Image()
             {
                 Source = bi

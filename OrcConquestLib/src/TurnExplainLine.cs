@@ -78,7 +78,7 @@ namespace OrcConquestLib
                  new TurnExplainEntry("The Golden Horde has sent elite cavalry units to help you.", ResultBox.CenterState.FULL),
                  new TurnExplainEntry(""),
 
-                 new TurnExplainEntry("The strategy here is scorched earth - destroy " + 15.ToString() + " human dwellings." , ResultBox.CenterState.FULL, "green"),
+                 new TurnExplainEntry("The strategy here is scorched earth - destroy " + VictoryCondition.RAIDED_COUNT.ToString() + " human dwellings." , ResultBox.CenterState.FULL, "green"),
                  new TurnExplainEntry("No captures, no prisoners. Entering a dwelling destroys it.", ResultBox.CenterState.FULL),
                  new TurnExplainEntry(""),
 

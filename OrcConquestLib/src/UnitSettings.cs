@@ -104,7 +104,7 @@ namespace OrcConquestLib
         /// </summary>
         public void CreateUnitTypes()
         {
-            // The Cost argument comes before MaxHitPoints. For example, worker costs MAXHP_WORKER
+            // The Cost argument comes before MaxHitPoints. For example, worker costs COST_WORKER
             // (50) and has 50 hp, and light infantry costs 50 and has 100 hp. IdString is empty,
             // so GetIdStringFromUnitType returns "" for these defaults.
             UnitTypeIds = new List<UnitTypeIdString>()
@@ -112,47 +112,47 @@ namespace OrcConquestLib
                 // keys map to Dwell name for settings to get Unit ID and Max Strength (MaxHp)
                 new UnitTypeIdString("worker", "Worker", SpyItem.UnitType.WORKER,
                                         "", BASIC_TYPE.OTHER, BASIC_SIZE.LIGHT, TownSettings.VILLAGE_KEY,
-                                        UnitSettings.MAXHP_WORKER, UnitSettings.MAXHP_WORKER, 
+                                        TownItem.COST_WORKER, UnitSettings.MAXHP_WORKER, 
                                         UnitSettings.MAXMOVE_WORKER, TechDefItem.TechType.INVALID, REPAIR_WORKER),
                 new UnitTypeIdString("ltinfantry", "Light Infantry", SpyItem.UnitType.LHT_INF,
                                         "", BASIC_TYPE.INFANTRY, BASIC_SIZE.LIGHT, TownSettings.VILLAGE_KEY,
-                                        UnitSettings.MAXHP_WORKER, UnitSettings.MAXHP_LIGHT_INF,
+                                        TownItem.COST_LIGHT_INF, UnitSettings.MAXHP_LIGHT_INF,
                                         UnitSettings.MAXMOVE_LIGHT_INF, TechDefItem.TechType.LIGHT_INFANTRY, REPAIR_LIGHT_INF),
                 new UnitTypeIdString("medinfantry", "Medium Infantry", SpyItem.UnitType.MED_INF,
                                         "", BASIC_TYPE.INFANTRY, BASIC_SIZE.MEDIUM, TownSettings.TOWN_KEY,
-                                        UnitSettings.MAXHP_LIGHT_INF, UnitSettings.MAXHP_MED_INF, 
+                                        TownItem.COST_MED_INF, UnitSettings.MAXHP_MED_INF, 
                                         UnitSettings.MAXMOVE_MED_INF, TechDefItem.TechType.MEDIUM_INFANTRY, REPAIR_MED_INF),
                 new UnitTypeIdString("hvinfantry", "Heavy Infantry", SpyItem.UnitType.HVY_INF,
                                         "", BASIC_TYPE.INFANTRY, BASIC_SIZE.HEAVY, TownSettings.CITY_KEY,
-                                        150, UnitSettings.MAXHP_HVY_INF,
+                                        TownItem.COST_HVY_INF, UnitSettings.MAXHP_HVY_INF,
                                         UnitSettings.MAXMOVE_HVY_INF, TechDefItem.TechType.HEAVY_INFANTRY, REPAIR_HVY_INF),
                 new UnitTypeIdString("gdinfantry", "Guard Infantry", SpyItem.UnitType.GRD_INF,
                                         "", BASIC_TYPE.INFANTRY, BASIC_SIZE.GUARD, TownSettings.METROPOLIS_KEY,
-                                        160, UnitSettings.MAXHP_GRD_INF,
+                                        TownItem.COST_GRD_INF, UnitSettings.MAXHP_GRD_INF,
                                         UnitSettings.MAXMOVE_GRD_INF, TechDefItem.TechType.HEAVY_INFANTRY, REPAIR_GRD_INF),
                 new UnitTypeIdString("ltcavalry", "Light Cavalry", SpyItem.UnitType.LHT_CAV,
                                         "", BASIC_TYPE.CAVALRY, BASIC_SIZE.LIGHT, TownSettings.TOWN_KEY,
-                                        UnitSettings.MAXHP_LIGHT_INF, UnitSettings.MAXHP_LIGHT_CAVALRY,
+                                        TownItem.COST_LIGHT_CAVALRY, UnitSettings.MAXHP_LIGHT_CAVALRY,
                                         UnitSettings.MAXMOVE_LIGHT_CAVALRY, TechDefItem.TechType.LIGHT_CAVALRY, REPAIR_LIGHT_CAVALRY),
                 new UnitTypeIdString("medcavalry", "Medium Cavalry", SpyItem.UnitType.MED_CAV,
                                         "", BASIC_TYPE.CAVALRY, BASIC_SIZE.MEDIUM, TownSettings.CITY_KEY,
-                                        150, UnitSettings.MAXHP_MED_CAVALRY,
+                                        TownItem.COST_MED_CAVALRY, UnitSettings.MAXHP_MED_CAVALRY,
                                         UnitSettings.MAXMOVE_MED_CAVALRY, TechDefItem.TechType.MEDIUM_CAVALRY, REPAIR_MED_CAVALRY),
                 new UnitTypeIdString("hvcavalry", "Heavy Cavalry", SpyItem.UnitType.HVY_CAV,
                                         "", BASIC_TYPE.CAVALRY, BASIC_SIZE.HEAVY, TownSettings.METROPOLIS_KEY,
-                                        200, UnitSettings.MAXHP_HVY_CAVALRY,
+                                        TownItem.COST_HVY_CAVALRY, UnitSettings.MAXHP_HVY_CAVALRY,
                                         UnitSettings.MAXMOVE_HVY_CAVALRY, TechDefItem.TechType.HEAVY_CAVALRY, REPAIR_HVY_CAVALRY),
                 new UnitTypeIdString("ltarcher", "Light Archer", SpyItem.UnitType.LHT_BOW,
                                         "", BASIC_TYPE.ARCHER, BASIC_SIZE.LIGHT, TownSettings.TOWN_KEY,
-                                        70, UnitSettings.MAXHP_LIGHT_ARCHER,
+                                        TownItem.COST_LIGHT_ARCHER, UnitSettings.MAXHP_LIGHT_ARCHER,
                                         UnitSettings.MAXMOVE_LIGHT_ARCHER, TechDefItem.TechType.LIGHT_ARCHER, REPAIR_LIGHT_ARCHER),
                 new UnitTypeIdString("medarcher", "Medium Archer", SpyItem.UnitType.MED_BOW,
                                         "", BASIC_TYPE.ARCHER, BASIC_SIZE.MEDIUM, TownSettings.CITY_KEY,
-                                        110, UnitSettings.MAXHP_MED_ARCHER,
+                                        TownItem.COST_MED_ARCHER, UnitSettings.MAXHP_MED_ARCHER,
                                         UnitSettings.MAXMOVE_MED_ARCHER, TechDefItem.TechType.MEDIUM_ARCHER, REPAIR_MED_ARCHER),
                 new UnitTypeIdString("hvarcher", "Heavy Archer", SpyItem.UnitType.HVY_BOW,
                                         "", BASIC_TYPE.ARCHER, BASIC_SIZE.HEAVY, TownSettings.METROPOLIS_KEY,
-                                        150, UnitSettings.MAXHP_HVY_ARCHER,
+                                        TownItem.COST_HVY_ARCHER, UnitSettings.MAXHP_HVY_ARCHER,
                                         UnitSettings.MAXMOVE_HVY_ARCHER, TechDefItem.TechType.HEAVY_ARCHER, REPAIR_HVY_ARCHER)
             };
             // Entries are matched on UnitKey plus SideKey, and both must agree with the keys in
