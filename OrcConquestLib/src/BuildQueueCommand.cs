@@ -145,7 +145,7 @@ namespace OrcConquestLib
                 else
                 {//start next turn from 0
                     spendableLeft = newPointsLeft;
-                    // Unspent points carry over into the next turn's production.
+                    // ProgressBuild gives no left-over when the build is unfinished, so this is 0.
                     curProd = aLeftOver;
                     compTurns++;
                     prodDone = false;

@@ -189,7 +189,7 @@ namespace OrcConquestLib
 
         public void PlaceGoldenTroops(PlayerItem aPlayer, int aHexCount, UnitType aUnitType)
         {
-            // Squares with a full stack (4 units) are left out, unless every neighbour is full.
+            // Squares with a full stack (4 units) are left out.
             List<Square> sqL = GetAllValidSquaresWithinDistance(aPlayer.CapitalRow, aPlayer.CapitalCol, 1, false, false);
 
             for (int i = 0; i < sqL.Count && i < aHexCount; i++)

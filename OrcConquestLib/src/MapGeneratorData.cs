@@ -236,9 +236,9 @@ namespace OrcConquestLib
             // The measurement uses the static 14pt Arial Windows Forms font, and the WPF TextBlock
             // FontSize is set to 14 to match, so the two need to stay in step.
             System.Drawing.Size size = System.Windows.Forms.TextRenderer.MeasureText(tb.Text, TbFont);
-            // Move the coords a little bit left from the center.
+            // Move the coords a little bit right from the center.
             double x = Utility.ZoomImageCpx.HexWidth / 5.0;
-            // Move the coords a little bit higher from the center.
+            // Move the coords a little bit lower from the center.
             double y = Utility.ZoomImageCpx.HexHeight / 3.0;
 
             ImageLoc il = new ImageLoc(tb, size.Width, size.Height, new System.Windows.Point(x, y));

@@ -715,8 +715,9 @@ namespace OrcConquestLib
             }
             else if (rep == ProdReportLevel.PROBLEM)
             {
-                // A dwelling with a problem loses 5 population per turn but never drops to 10 or
-                // below through this step. A WARNING level leaves the population unchanged.
+                // A dwelling with a problem loses 5 population per turn while it has more than
+                // 10, so it can end between 6 and 10. A WARNING level leaves the population
+                // unchanged.
                 if (Population > 10)
                 {
                     return Population - 5;
@@ -1563,8 +1564,8 @@ namespace OrcConquestLib
             }
 
             ImageLoc itemLoc;
-            // At the two lowest zoom levels, the dwelling is drawn as a gray box one third the
-            // size of the image.
+            // At the lowest zoom level, the dwelling is drawn as a gray box one third the size
+            // of the image.
             if (aZoomLevel < 2)
             {
                 Rectangle r = new Rectangle()
