@@ -23,7 +23,7 @@ namespace OrcConquest
         /// <summary>
         /// The comment's 0/1/2 follow the UseType order: SELECT, UNITS, BUILDINGS.
         /// </summary>
-        private UseType mUseExisting; //0=select, 1=troops, 2=facility
+        private UseType mUseType; //0=select, 1=troops, 2=facility
 
         /// <summary>
         /// The default constructor leaves mSq null, and BuildTroopList reads mSq, so this form does
@@ -37,10 +37,10 @@ namespace OrcConquest
             mSq = null;
             SelType = SelectionType.None;
             Unit = null;
-            mUseExisting = UseType.UNITS;
+            mUseType = UseType.UNITS;
         }
 
-        public SelectUnitWindow(global::OrcConquestLib.Square aSq, UseType aUseExisting)
+        public SelectUnitWindow(global::OrcConquestLib.Square aSq, UseType aUseType)
         {
             InitializeComponent();
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -48,10 +48,10 @@ namespace OrcConquest
             mSq = aSq;
             SelType = SelectionType.None;
             Unit = null;
-            mUseExisting = aUseExisting;
+            mUseType = aUseType;
             // Any UseType other than SELECT and UNITS falls to the facility title, matching the
             // default branch in Window_Loaded.
-            switch (mUseExisting)
+            switch (mUseType)
             {
                 case UseType.SELECT:
                     titleTb.Text = "Items in Hex:";
@@ -62,13 +62,13 @@ namespace OrcConquest
                 default:
                     titleTb.Text = "Choose a Facility to Build: (Or X out to move)";
                     break;
-            } //switch case mUseExisting
+            } //switch case mUseType
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             List<UnitInfoData> items = new List<UnitInfoData>();
-            switch (mUseExisting)
+            switch (mUseType)
             {
                 case UseType.SELECT:
                     BuildExistingList(items);
@@ -79,7 +79,7 @@ namespace OrcConquest
                 default:
                     BuildFacilityList(items);
                     break;
-            } //switch mUseExisting
+            } //switch mUseType
 
             TvBox.ItemsSource = items;
         } //Window_Loaded
@@ -224,7 +224,7 @@ namespace OrcConquest
                     }
                     // This method only runs in SELECT mode through Window_Loaded, so units always
                     // get Collapsed here.
-                    string showBuilds = mUseExisting == UseType.SELECT ? "Collapsed" : "Visible";
+                    string showBuilds = mUseType == UseType.SELECT ? "Collapsed" : "Visible";
 
                     UnitInfoData newdata = new UnitInfoData
                     {
@@ -331,7 +331,7 @@ namespace OrcConquest
         }
 
         /// <summary>
-        /// The order matters, because mUseExisting's comment numbers these values 0, 1, 2.
+        /// The order matters, because mUseType's comment numbers these values 0, 1, 2.
         /// </summary>
         public enum UseType { SELECT, UNITS, BUILDINGS }
     } //public partial class SelectUnitWindow : Window
