@@ -123,7 +123,7 @@ namespace OrcConquest
       SubTypeDetails std = aUnit.GetSubDetails();
       // The output commodity name comes from the details whose SType equals this unit's output
       // type; with no match the text reads "unknown".
-      string comName = Utility.mSubL.Find( x => std != null && x.SType == std.OType  )?.CommodityName ?? "unknown";
+      string comName = Utility.mSubL.Find( x => x.SType == std?.OType )?.CommodityName ?? "unknown";
       outputLbl.Content = "Outputs:  1 " + comName + "   (To " + aUnit.GenOName() + ")";
       SetProblemLabel( aUnit.Errmsg );
     }
